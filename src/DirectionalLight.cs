@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class DirectionalLight : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+
+    void setRotation(string input)
+    {
+        string str = ",";
+        // Expects "x,y,z" in degrees; with a limit of 3, any further commas stay in the third
+        // part, which float.Parse then rejects.
+        string[] parts = input.Split(str.ToCharArray(), 3);
+        float eulerx = float.Parse(parts[0]);
+        float eulery = float.Parse(parts[1]);
+        float eulerz = float.Parse(parts[2]);
+        gameObject.transform.rotation = Quaternion.Euler(eulerx, eulery, eulerz);
+    }
+}

@@ -1,0 +1,935 @@
+using GercStudio.USK.Scripts;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityStandardAssets.Vehicles.Car;
+
+/**
+   This class calculate the coordinate of car in the formaiton. Then set the waypoint to each car, make under control or autonomous driving mode.
+ */
+public class FormationMode
+{
+    //variables relative to formation setting 
+     
+     public bool inscene;
+     //controls the status
+     public bool status;
+     //variable relative to the received order
+     public string order;
+     private int anum;
+     private string[] amname;
+     private int[] cnum;
+     private int tnum;
+     //variables to calculate the locations of objects
+     private float flength;
+     private float fwidth;
+     private float[] olp;
+     private float[] owp;
+     private float fixedVelocity=20;
+     //the coordinate of objects
+     //variable relative to the objects in the fomation
+     private ObjectInfo [] fobjs;
+     private int [] fobjsindex;
+     //waypoints the line the camera moves
+     private FormationWaypoint[] wayps;
+     //targets of each object
+     private Transform[] targets;
+     //current target num
+     private int[] progressNums;
+     //the moving line of formation
+     public Transform cameraPoint;
+     //length of the line
+     private float lineLenth= 300;
+     //space between two points in the line
+     private float pointSpace=20;
+     //distance between the first point in the line and the origin camera point
+     private float lineDis =8;
+     //length space
+     private float lSpace = 4;
+     //width space
+     private float wSpace = 1.5f;
+     //scene camera
+     private CameraCSharp scene;
+     //models in the scene
+     private Hashtable models;
+     //objects currently in the scene
+     private List<ObjectInfo> objinfos;
+     //end point of the line flag
+     private bool atEndPoint = false;
+     //error distance that takes the object as at the endpoint of the line of formation
+     private float pointToPointThreshold = 5;
+     // current plane height
+     public float curPlaneHeight;
+     /**
+        FormationMode constructor
+     */
+     public FormationMode(string order, CameraCSharp s, bool inscene) {
+        this.inscene = inscene;
+        this.order = order;
+        scene = s;
+
+        cameraPoint = new GameObject().transform;
+        cameraPoint.position = scene.gameObject.transform.position;
+        cameraPoint.rotation = scene.gameObject.transform.rotation;
+
+        models = scene.getModelsInfo();
+        objinfos = scene.getObjList();
+        curPlaneHeight = scene.getCurPlaneHeight();
+
+        //calculate all the variables for the coordinates of objects
+        getOrder();
+        calFormationSetting();
+        calObjPosition();
+        calculateLine();
+
+        //create all objects at the start position
+        createObjsAtBegin();
+        status = false;
+    }
+
+    /**
+        FormationMode constructor with planeheight
+     */
+    public FormationMode(string order, CameraCSharp s, Transform clocation, float planeheight, bool inscene) {
+        this.inscene = inscene;
+        this.order = order;
+        scene = s;
+
+        cameraPoint = new GameObject().transform;
+        cameraPoint.position = clocation.position;
+        cameraPoint.rotation = clocation.rotation;
+
+        models = scene.getModelsInfo();
+        objinfos = scene.getObjList();
+        curPlaneHeight = planeheight;
+
+        //calculate all the variables for the coordinates of objects
+        getOrder();
+        calFormationSetting();
+        calObjPosition();
+        calculateLine();
+
+        //create all objects at the start position
+        createObjsAtBegin();
+        status = false;
+    }
+
+    /*
+     test value
+     */
+    public void printVar() {
+        Debug.Log("order is " + order);
+        Debug.Log("array num is " + anum);
+        string names = amname[0];
+        for (int i = 1; i < amname.Length; i++) {
+           names = names + "," + amname[i];
+        }
+        Debug.Log("array name is " + names);
+        string cnums = cnum[0].ToString();
+        for (int i = 1; i < cnum.Length; i++) {
+            cnums = cnums + "," + cnum[i].ToString();
+        }
+        Debug.Log("array num is " + cnums);
+        Debug.Log("total num is " + tnum);
+        Debug.Log("formation length is " + flength);
+        Debug.Log("formation width is " + fwidth);
+        string olps = olp[0].ToString();
+        for (int i = 1; i < olp.Length; i++) {
+            olps = olps + "," + olp[i].ToString() ;
+        }
+        Debug.Log("obj pos in length direction is " + olps);
+        string owps = owp[0].ToString();
+        for (int i = 1; i < owp.Length; i++) {
+            owps = owps + "," + owp[i].ToString();
+        }
+        Debug.Log("obj pos in width direction is " + owps);
+        string objn = fobjsindex[0].ToString();
+        for (int i = 1; i < fobjsindex.Length; i++) {
+            objn = objn + "," + fobjsindex[i].ToString();
+        }
+        Debug.Log("obj index is " + objn);
+        string lpn = progressNums[0].ToString();
+        for (int i = 1; i < progressNums.Length; i++) {
+            lpn = lpn + "," + progressNums[i].ToString();
+        }
+        Debug.Log("line process num is " + lpn);
+    }
+
+    /*
+     Get the current height of the assistance plane.
+     */
+    public float getPlaneHeight() {
+        return curPlaneHeight;
+    }
+
+    /*
+     split the message into 3 parts
+     part 1: the num of different moving object
+     part 2: the names of those different moving objects
+     part 3: the total num of same moving objects
+    */
+    private void getOrder() {
+        // The order text has the form "N,name;count;name;count;...". For example "2,car;3;human;4"
+        // gives anum 2, amname {car, human}, cnum {3, 4} and tnum 7.
+        string sep = "," ;
+        // The split is capped at two parts, so only the first comma separates N from the rest of
+        // the order.
+        string[] os = order.Split(sep.ToCharArray(),2);
+        anum = int.Parse(os[0]);
+        sep = ";";
+        // The split is capped at anum*2 pieces, so any text after the last count stays in that
+        // last piece and reaches int.Parse.
+        string[] apos = os[1].Split(sep.ToCharArray(),anum * 2);
+        amname = new string[anum];
+        cnum = new int[anum];
+        tnum = 0;
+        for (int i = 0; i < anum; i++) {
+            amname[i] = apos[i * 2];
+            cnum[i] = int.Parse(apos[i * 2 + 1]);
+            tnum = tnum + cnum[i];
+        }
+
+    }
+
+
+    /// <summary>
+    /// Scales the side gap between objects of one type by its kind. Cars get 1.5x, big cars 2x,
+    /// motos 1x, tanks 2x and humans 0.25x; any other kind keeps the base gap. With wSpace 1.5 a
+    /// car gap is 2.25.
+    /// </summary>
+    private float getActualWSpace(ModelInfo minfo, float bwspace) {
+        float aswspace = bwspace;
+
+        // A cardriving model is only scaled when its type is "car" or "bigcar". It never falls
+        // through to the other kinds.
+        if (minfo.cardriving) {
+            if (minfo.modelType.Equals("car")) aswspace = 1.5f * aswspace;
+            else if (minfo.modelType.Equals("bigcar")) aswspace = 2f * aswspace;
+        }
+        else if (minfo.modelType.Equals("moto") || minfo.motodriving) aswspace = 1f * aswspace;
+        else if (minfo.modelType.Equals("tank") || minfo.tankdriving) aswspace = 2f * aswspace;
+        else if (minfo.modelType.Equals("human") || minfo.humandriving) aswspace = 0.25f * aswspace;
+
+        return aswspace;
+    }
+
+    /*
+     Calculate the width and length of formation.
+     @Param amname num of different type of object
+     @Param cnum num of same type of object
+     flength the length of formation
+     fwidth the width of formation
+     */
+    private void calFormationSetting() {
+        flength = 0f;
+        fwidth = 0f;
+        float ml = 0f;
+        float mw = 0f;
+
+
+        // The gap between rows is chosen from the first type only: 2 for animals, 1 for humans,
+        // otherwise the default of 4. That gap then applies to every row.
+        ModelInfo mobj = (ModelInfo) models[amname[0]];
+        if (mobj.modelType.Equals("animal") || mobj.animalridedriving || mobj.animaldriving) {
+            lSpace = 2;
+        }
+        else if (mobj.modelType.Equals("human") || mobj.humandriving) {
+            lSpace = 1;
+        }
+
+
+        //measure the length of the formation
+        for (int i = 0; i < amname.Length; i++) {
+            ModelInfo minfo = (ModelInfo) models[amname[i]];
+
+            float aswspace = getActualWSpace(minfo, wSpace);
+
+            float single_lenth = minfo.lengthz;
+            float single_width = minfo.widthx;
+            // A row's width is count widths plus the gaps between them. Three cars of width 2 with
+            // a 2.25 gap give 6 + 4.5 = 10.5.
+            mw = single_width * cnum[i] + aswspace * (cnum[i] - 1);
+            if (i == 0) {
+                ml = single_lenth;
+                flength = ml;
+                fwidth = mw;
+                
+            }
+            else {
+                // Rows are stacked one behind another, so the length adds each row's length plus
+                // lSpace. The width is the widest row.
+                ml = ml + lSpace + single_lenth;
+                flength = ml;
+                if (fwidth < mw) fwidth = mw;
+                
+            }
+         }
+
+         // The line is stretched when the formation is longer than half of it, so the start offset
+         // used in createObjsAtBegin still fits. For example, flength 200 on a 300 line gives nl =
+         // 0 + 2, so the line becomes 600.
+         if ( flength > (lineLenth / 2)) {
+            int nl = (int)(flength / lineLenth) + 2;
+            lineLenth *= nl;
+        }
+
+     }
+ 
+    /*
+     Calculate the each object position (coordinate) in one formation.
+     The origic point of wh coordinate is the rightback car in the formation.
+     */
+    private void calObjPosition() {
+         olp = new float[tnum];
+         owp = new float[tnum];
+         int count = 0;
+         float firstl = 0f;
+         float firstw = 0f;
+ 
+
+         for (int i = 0; i < amname.Length; i++) {
+             ModelInfo minfo = (ModelInfo) models[amname[i]];
+
+            float aswspace = getActualWSpace(minfo, wSpace);
+
+             float lenth = minfo.lengthz;
+             float width = minfo.widthx;
+             float iwidth = width * cnum[i] + aswspace * (cnum[i] - 1);
+             // A row 10.5 wide in a formation 14.5 wide starts 2 in from the side.
+             if (iwidth < fwidth) firstw = (fwidth - iwidth) * 0.5f;
+             else firstw = 0;
+
+             for (int j = 0; j <cnum[i];j++) {
+
+                 // All objects of one row share the same length position, which is half the row's
+                 // model length past the row's start.
+                 olp[count] = firstl + lenth * 0.5f; 
+                 owp[count] = firstw + (width + aswspace) * j + width * 0.5f;
+
+                 count++;
+             }
+             firstl = firstl + lenth + lSpace;
+            Debug.Log(" calObjPosition als is " + firstl+",ml is "+lenth+",lspace is"+ lSpace);
+        }
+
+     }
+
+    /*
+     Calculate the waypoints of the linear line. 
+    */
+    private void calculateLine() {
+         // Each object gets its own straight waypoint line, offset sideways from the camera point
+         // by lineDis plus its width position. This keeps objects in separate lanes.
+         wayps = new FormationWaypoint[tnum];
+
+         for (int i = 0; i < tnum; i++) {
+             float width = lineDis + owp[i];
+             float lenth = lineLenth * 0.5f;
+ 
+             // The start of the line lies half a line length ahead and `width` to the side of the
+             // camera point. With width 10 and half length 150, dis is about 150.3.
+             float dis = Mathf.Sqrt(width * width + lenth * lenth);
+             FormationWaypoint point = new FormationWaypoint();
+
+             //among (0,90)
+             float th1 = Mathf.Atan(lenth / width) * 180 / Mathf.PI;
+             float th2 = cameraPoint.eulerAngles.y + th1;
+             float ax = cameraPoint.position.x + dis * Mathf.Sin(th2 / 180 * Mathf.PI);
+             float ay = curPlaneHeight;
+             float az = cameraPoint.position.z + dis * Mathf.Cos(th2 / 180 * Mathf.PI);
+             float gix = 0f;
+             // Lines and objects face the camera yaw plus 270 degrees. The same rotation is reused
+             // wherever objects are placed, so they line up with their line.
+             float giy = cameraPoint.eulerAngles.y + 270f;
+             float giz = 0f;
+             Transform mfp = new GameObject().transform;
+             mfp.position = new Vector3(ax,ay,az);
+             mfp.rotation = Quaternion.Euler(gix, giy, giz);
+
+             // The line is lineLenth long and is cut into lineLenth/pointSpace waypoints, which is
+             // 15 for 300 and 20.
+             point.setWaypoints(mfp, (int)lineLenth, (int)(lineLenth / pointSpace));
+
+             wayps[i] = point;
+         }
+
+     }
+
+    /* 
+     Find the object index in the whole models's list of current scene. 
+    */
+    private int findObjIndex(string name,int initObjNum) {
+        int result = -1;
+        ObjectInfo[] objs = objinfos.ToArray();
+        // Only the first initObjNum entries are searched, so models created by this formation are
+        // never matched. Multi-plane objects are skipped. The result is -1 when there is no match.
+        for (int i = 0; i < initObjNum; i++) {
+            if (objs[i].multiPlane == true) continue;
+            if (objs[i].modelName.Equals(name)) {
+                result = i;
+                break;
+            }
+        }
+        return result;
+    }
+
+    /*
+     Create objects at the position of start of the line
+     */
+    private void createObjsAtBegin() {
+         fobjs = new ObjectInfo[tnum];
+         fobjsindex = new int[tnum];
+         targets = new Transform[tnum];
+         progressNums = new int[tnum];
+
+         // Objects start 50 beyond half of the line, measured back from its end. If the formation
+         // would not fit, the offset is cut to lineLenth - flength.
+         float dis = lineLenth * 0.5f + 50;
+         if (flength > (lineLenth - dis)) dis = lineLenth - flength;
+
+         int initobjNum = objinfos.Count;
+         int j = 0;
+         Hashtable hashtable = new Hashtable();
+         for (int i = 0; i < amname.Length; i++) {
+             ModelInfo minfo = (ModelInfo) models[amname[i]];
+             for (int k = 0; k < cnum[i]; k++) {
+                 // onep is the distance along the object's own line. With lineLenth 300, dis 200
+                 // and olp 2, onep = 98. A larger olp gives a smaller onep, so the first row ends
+                 // up furthest along the line, in front.
+                 float onep = lineLenth - (dis + olp[j]);
+                 Vector3 pos = wayps[j].GetRoutePosition(onep);
+
+                 Transform tmpl = new GameObject().transform;
+                 tmpl.position = pos;
+                 tmpl.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                 int objn = -1;
+                 ObjectInfo[] objs = objinfos.ToArray();
+                 // When not in scene mode, the first object of each name reuses the model already
+                 // in the scene by moving it. Every further object of that name is a new instance.
+                 if (! inscene && hashtable[amname[i]] == null) {
+                     objn = findObjIndex(amname[i], initobjNum);
+                     scene.changeObjTranform(objn, tmpl);
+                     hashtable.Add(amname[i], "exist");
+                     //for horse carriage 
+                     if (minfo.animalridedriving) {
+                         Transform tobj = null;
+                         Transform cobj = null;
+                        Component[] tobjsc = objs[objn].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.HAP.PullingHorses));
+                         if (tobjsc != null && tobjsc.Length > 0) {
+                             //get the target object
+                             tobj = tobjsc[0].transform;
+                             //get the caeritage object
+                             Component[] cobjsc = objs[objn].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.HAP.WagonController));
+                             if (cobjsc != null && cobjsc.Length > 0) {
+                                 cobj = cobjsc[0].transform;
+                             }
+                             //adjust the target pos of caeritage
+                             Vector3 relativePos = tobj.InverseTransformPoint(cobj.position);
+                             //set up the transform for target object 
+                             tobj.position = pos;
+                             tobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                             //update the transform for carriage accruing to the target
+                             cobj.position = tobj.position + relativePos;
+                             cobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                         }
+                         else {
+                             Component[] objsc = objs[objn].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+                             if (objsc != null && objsc.Length > 0) {
+                                 Transform aobj = objsc[0].transform;
+                                 aobj.position = pos;
+                                 aobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                             }
+                        }
+                     }
+                 }
+ 
+                 else {
+                     objn = scene.createModelWithTransform(amname[i], tmpl);
+                 }
+                 // The array is copied again because createModelWithTransform may have added to
+                 // objinfos since the earlier copy.
+                 objs = objinfos.ToArray();
+                 if (objn != -1) {
+                     fobjs[j] = objs[objn];
+                     fobjs[j].automode = true;
+                     scene.updateModelStatus(objs[objn], objn);
+                     fobjsindex[j] = objn;
+                 }
+                 targets[j] = new GameObject().transform;
+                 // The first target is the waypoint after a point 10 ahead of the start, so an
+                 // object does not aim at a point it is already on.
+                 progressNums[j] = wayps[j].getNextTarget(onep + 10);
+                targets[j].position = wayps[j].getWaypoint(progressNums[j]).position;
+                targets[j].rotation = wayps[j].getWaypoint(progressNums[j]).rotation;
+                 j++;
+             }
+
+         }
+
+     }
+
+    /*
+     Make all objects in the driving mode.
+     */
+    private void setStartTarget() {
+        CarAIControl tarv1;
+        CarUserControl tarv2;
+        BikeAIControl tamo1;
+        BikeUserControl tamo2;
+        TankAIController tata1;
+        TankUserController tata2;
+        MalbersAnimations.AnimalAIControl tani1 = null;
+        MalbersAnimations.AnimalUserControl tani2 = null;
+        RigidbodyAvatarAIController tahu1 = null;
+        RigidbodyAvatarUserController tahu2 = null;
+
+         for (int i = 0; i < tnum; i++) {
+             ObjectInfo obj = fobjs[i];
+            ModelInfo minfo = (ModelInfo)models[obj.modelName];
+            if (minfo.modelType.Equals("car")|| minfo.cardriving) {
+                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
+                tarv2 = obj.instanceObject.GetComponent<CarUserControl>();
+                tarv2.enabled = false;
+                tarv1.enabled = true;
+                tarv1.setBrakeCondition(CarAIControl.BrakeCondition.TargetDistance);
+                tarv1.setFixedVelocity(fixedVelocity);
+                tarv1.setLateralWanderDistance(1f);
+                tarv1.setPredictCollision(true);
+                if (minfo.modelType.Equals("bigcar")) tarv1.setPredictCollisionDis(4f);
+                tarv1.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
+                tarv1.SetTarget(targets[i]);
+ 
+
+            }
+            else if (minfo.modelType.Equals("moto")|| minfo.motodriving){
+                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
+                tamo2 = obj.instanceObject.GetComponent<BikeUserControl>();
+                tamo2.enabled = false;
+                tamo1.enabled = true;
+                tamo1.setBrakeCondition(BikeAIControl.BrakeCondition.TargetDistance);
+                tamo1.setFixedVelocity(fixedVelocity);
+                tamo1.setPredictCollision(true);
+                tamo1.SetTarget(targets[i]);
+                
+            }
+            else if (minfo.modelType.Equals("tank")|| minfo.tankdriving) {
+                tata1 = obj.instanceObject.GetComponent<TankAIController>();
+                tata2 = obj.instanceObject.GetComponent<TankUserController>();
+                tata2.enabled = false;
+                tata1.enabled = true;
+                tata1.setBrakeCondition(TankAIController.BrakeCondition.TargetDistance);
+                // Tanks are given 1.53 times the common speed.
+                tata1.setFixedVelocity(fixedVelocity*1.53f);
+                tata1.setLateralWanderDistance(1f);
+                tata1.setPredictCollision(true);
+                tata1.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
+                tata1.startEngine();
+                tata1.SetTarget(targets[i], null, false);
+ 
+
+            }
+            else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
+                if (minfo.animaldriving) {
+                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    tani2 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
+                }
+                else if (minfo.animalridedriving){
+                    // For a horse carriage the AI and user controls are taken from the child whose
+                    // name contains "Horse 2 Carriage Right". If no child matches, the variables
+                    // keep the value from an earlier loop pass or stay null.
+                    Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+                    if (tc1 != null) {
+                         foreach (Component t in tc1) {
+                            MalbersAnimations.AnimalUserControl uc = (MalbersAnimations.AnimalUserControl)t;
+                            if (uc.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                tani2 = uc;
+                                break;
+                            }
+                        }
+                    }
+                    Component[] tc2 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
+                    if (tc2 != null) {
+                        foreach (Component t in tc2) {
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                tani1 = ac;
+                                break;
+                            }
+                        }
+                    }
+                }
+
+                tani2.enabled = false;
+                tani1.enabled = true;
+                tani1.StoppingDistance = 3f;
+                tani1.AutoSpeed = false;
+                tani1.startAnimalAI(targets[i]);
+                tani1.setAnimalSpeed(2);
+ 
+
+            }
+            else if (minfo.modelType.Equals("human") || minfo.humandriving) {
+                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                tahu2 = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
+                tahu2.enabled = false;
+                tahu1.enabled = true;
+                tahu1.setAutoSpeed(false);
+                tahu1.setIsPredictCollision(true,0);
+                tahu1.startAvatarAI(true);
+                if (minfo.humanarmed) {
+                    tahu1.setActiveWeapon(0);
+                }
+                tahu1.SetTarget(targets[i]);
+ 
+
+            }
+        }
+
+    }
+
+    /*
+     Make all current objects in the end point state.
+     */
+    private void setStopFormation() {
+        CarAIControl tarv1;
+        BikeAIControl tamo1;
+        TankAIController tata1;
+        MalbersAnimations.AnimalAIControl tani1 = null;
+        RigidbodyAvatarAIController tahu1 = null;
+        for (int i = 0; i < tnum; i++) {
+            ObjectInfo obj = fobjs[i];
+            ModelInfo minfo = (ModelInfo)models[obj.modelName];
+            if (minfo.modelType.Equals("car") || minfo.cardriving) {
+                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
+                tarv1.SetStop();
+            }
+            else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
+                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
+                tamo1.SetStop();
+            }
+            else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
+                tata1 = obj.instanceObject.GetComponent<TankAIController>();
+                tata1.SetStop();
+            }
+            else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
+                if (minfo.animaldriving) {
+                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                }
+                else {
+                    Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
+                    if (tc1 != null) {
+                        foreach (Component t in tc1) {
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                tani1 = ac;
+                                break;
+                            }
+                        }
+                    }
+                }
+                tani1.SetStop();
+
+            }
+            else if (minfo.modelType.Equals("human") || minfo.humandriving) {
+                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                tahu1.SetStop();
+            }
+        }
+        atEndPoint = true;
+    }
+
+    /*
+     Move all objects in the formation and move back at the start point if its at the end point.
+     Reset the states of all current objects. 
+     */
+    private void moveFormationAtStart(float dis) { 
+        // With dis 0, onedis is lineLenth - flength and onep becomes flength - olp. Each row goes
+        // back to where it would stand if the rear edge of the formation sat at the line's start.
+        float onedis = lineLenth - dis - flength;
+        for (int i = 0; i < tnum; i++) {
+            float onep = lineLenth - (onedis + olp[i]);
+            Vector3 pos = wayps[i].GetRoutePosition(onep);
+            ObjectInfo obj = fobjs[i];
+            ModelInfo minfo = (ModelInfo)models[obj.modelName];
+            if (! minfo.animalridedriving) {
+                Transform tmpl = fobjs[i].instanceObject.transform;
+                tmpl.position = pos;
+                tmpl.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+            }
+            else {
+                Transform tobj = null;
+                Transform cobj = null;
+                Component[] tobjsc = fobjs[i].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.HAP.PullingHorses));
+                if (tobjsc != null && tobjsc.Length > 0) {
+                    //get the target object
+                    tobj = tobjsc[0].transform;
+                    //get the caeritage object
+                    Component[] cobjsc = fobjs[i].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.HAP.WagonController));
+                    if (cobjsc != null && cobjsc.Length > 0) {
+                        cobj = cobjsc[0].transform;
+                    }
+                    //adjust the target pos of caeritage
+                    Vector3 relativePos = tobj.InverseTransformPoint(cobj.position);
+                    //set up the transform for target object 
+                    tobj.position = pos;
+                    tobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                    //update the transform for carriage accruing to the target
+                    cobj.position = tobj.position + relativePos;
+                    cobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                }
+                else {
+                    Component[] objsc = fobjs[i].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+                    if (objsc != null && objsc.Length > 0) {
+                        Transform aobj = objsc[0].transform;
+                        aobj.position = pos;
+                        aobj.rotation = Quaternion.Euler(0f, cameraPoint.eulerAngles.y + 270f, 0f);
+                    }
+                }
+            }
+        }
+
+        //target should re-confirm
+        for (int i = 0; i < tnum; i++) {
+            float onep = lineLenth - (onedis + olp[i]);
+            progressNums[i] = wayps[i].getNextTarget(onep + 10);
+            targets[i].position = wayps[i].getWaypoint(progressNums[i]).position;
+            targets[i].rotation = wayps[i].getWaypoint(progressNums[i]).rotation;
+         }
+
+        CarAIControl tarv1;
+        BikeAIControl tamo1;
+        TankAIController tata1;
+        MalbersAnimations.AnimalAIControl tani1 = null;
+        RigidbodyAvatarAIController tahu1 = null;
+        for (int i = 0; i < tnum; i++) {
+            ObjectInfo obj = fobjs[i];
+            ModelInfo minfo = (ModelInfo)models[obj.modelName];
+            // DelStop lets objects that were stopped by setStopFormation move again toward their
+            // new targets.
+            if (minfo.modelType.Equals("car") || minfo.cardriving) {
+                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
+                tarv1.DelStop();
+            }
+            else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
+                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
+                tamo1.DelStop();
+            }
+            else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
+                tata1 = obj.instanceObject.GetComponent<TankAIController>();
+                tata1.DelStop();
+            }
+            else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
+                if (minfo.animaldriving) {
+                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                }
+                else {
+                    Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
+                    if (tc1 != null) {
+                        foreach (Component t in tc1) {
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                tani1 = ac;
+                                break;
+                            }
+                        }
+                    }
+                }
+                tani1.DelStop();
+
+            }
+            else if (minfo.modelType.Equals("human") || minfo.humandriving) {
+                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                tahu1.DelStop();
+            }
+        }
+        atEndPoint = false;
+    }
+
+    /*
+     Check whether reach the end point.
+     If all the objects is less than pointToPointThreshold meters, make all objects in the formation in the state of the end point.
+    */
+    private bool checkEndofLine() {
+        bool res = false;
+        // calculate the distance bewteen objects and target point
+        ObjectInfo obj1 = fobjs[0];
+        ModelInfo minfo = (ModelInfo)models[obj1.modelName];
+        bool hcflag = false;
+        if (minfo.animalridedriving) hcflag = true;
+        for (int i = 0; i < cnum[0]; i++) {
+            Transform tobj = fobjs[i].instanceObject.transform;
+            if (hcflag) {
+                // For a horse carriage the distance is measured from the child holding the animal
+                // user control, not from the root object.
+                Component[] objsc = fobjs[i].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+                if (objsc != null) {
+                    tobj = objsc[0].transform;
+                }
+            }
+            Transform[] one = wayps[i].getWaypoints();
+            Transform etarget = one[one.Length - 1];
+            if ((etarget.position - tobj.position).magnitude < pointToPointThreshold) {
+                res = true;
+                break;
+            }
+        }
+        if (res) {
+            setStopFormation();
+        }
+        return res;
+    }
+
+    /*
+     Start the mode, call setStartTarget().
+     */
+    public void start() {
+        setStartTarget();
+        status = true;
+    }
+
+    /*
+     Stop the mode, make all objects to controll mode and reset the relative variables.
+     */
+    public void stop() {
+        CarAIControl delaivc;
+        CarUserControl delausc;
+        BikeAIControl delaibc;
+        BikeUserControl delausb;
+        TankAIController delaitc;
+        TankUserController delautc;
+        MalbersAnimations.AnimalAIControl delaic= null;
+        // These controls are reused across loop passes. An animal entry with no matching child
+        // would keep the previous value.
+        MalbersAnimations.AnimalUserControl delauc = null;
+        RigidbodyAvatarAIController delaihc = null;
+        RigidbodyAvatarUserController delauh = null;
+        status = false;
+        for (int i = 0; i < tnum; i++) {
+            ObjectInfo obj = fobjs[i];
+            ModelInfo minfo = (ModelInfo)models[obj.modelName];
+             if (minfo.modelType.Equals("car") || minfo.cardriving) {
+                delaivc = obj.instanceObject.GetComponent<CarAIControl>();
+                delausc = obj.instanceObject.GetComponent<CarUserControl>();
+                delaivc.DelTarget();
+                delaivc.BrakeCar();
+                delaivc.enabled = false;
+                delausc.enabled = true;
+            }
+            else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
+                delaibc = obj.instanceObject.GetComponent<BikeAIControl>();
+                delausb = obj.instanceObject.GetComponent<BikeUserControl>();
+                delaibc.DelTarget();
+                delaibc.enabled = false;
+                delausb.enabled = true;
+                delaibc.BrakeMoto();
+                delaibc = null;
+            }
+            else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
+                delaitc = obj.instanceObject.GetComponent<TankAIController>();
+                delautc = obj.instanceObject.GetComponent<TankUserController>();
+                delaitc.DelTarget();
+                delaitc.stopEngine();
+                delaitc.BrakeTank();
+                delaitc.enabled = false;
+                delautc.enabled = true;
+
+            }
+            else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
+                if (minfo.animaldriving) {
+                    delaic = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    delauc = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
+               }
+                else if (minfo.animalridedriving) {
+
+                    Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+                    if (tc1 != null) {
+                        foreach (Component t in tc1) {
+                            MalbersAnimations.AnimalUserControl uc = (MalbersAnimations.AnimalUserControl)t;
+                            if (uc.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                delauc = uc;
+                                break;
+                            }
+                        }
+                    }
+                    Component[] tc2 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
+                    if (tc2 != null) {
+                        foreach (Component t in tc2) {
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
+                                delaic = ac;
+                                break;
+                            }
+                        }
+                    }
+                }
+                delaic.stopAnimalAI();
+                delaic.enabled = false;
+                delauc.enabled = true;
+                delaic.BrakeAnimal();
+                delaic = null;
+
+            }
+            else if (minfo.modelType.Equals("human") || minfo.humandriving) {
+                delaihc = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                delauh = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
+                delaihc.DelTarget();
+                delaihc.stopAvatarAI();
+                delaihc.enabled = false;
+                delauh.enabled = true;
+                delaihc.BrakeHuman();
+                delaihc = null;
+
+            }
+            // Leaving auto mode is reported to the scene through the index stored when the object
+            // was placed.
+            wayps[i].ClearWaypoint();
+            obj.automode = false;
+            scene.updateModelStatus(obj,fobjsindex[i]);
+        }
+
+    }
+
+    /**
+     Update the target of an object.
+     */
+    private void singleUpdate(int i) {
+        ObjectInfo obj = fobjs[i];
+        ModelInfo minfo = (ModelInfo)models[obj.modelName];
+        Transform tobj = fobjs[i].instanceObject.transform;
+        if (minfo.animalridedriving) {
+            Component[] objsc = fobjs[i].instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalUserControl));
+            if (objsc != null) {
+                tobj = objsc[0].transform;
+            }
+        }
+        // The target moves to the next waypoint once the object is within the threshold. Past the
+        // last waypoint the target stays where it is, and checkEndofLine handles the stop.
+        if ((targets[i].position - tobj.position).magnitude < pointToPointThreshold) {
+            progressNums[i] = progressNums[i] + 1;
+        }
+        Transform [] way = wayps[i].getWaypoints();
+        if (progressNums[i] < way.Length) {
+            targets[i].position = way[progressNums[i]].position;
+            targets[i].rotation = way[progressNums[i]].rotation;
+        }
+     }
+
+
+    /**
+        Ctrl the formation mode
+     */
+    public void update() {
+        if (!status) return;
+        if (atEndPoint) {
+            // Zero puts the formation's rear edge at the very start of the line.
+            moveFormationAtStart(0);
+            return;
+        }
+        if (checkEndofLine()) return;
+        for (int i = 0; i < tnum; i++) {
+            singleUpdate(i);
+        }
+     }
+
+
+}
