@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using MalbersAnimations;
-using MalbersAnimations.Utilities;
-using MalbersAnimations.Controller;
 using GercStudio.USK.Scripts;
 
 public class AnimalGroupMode : MonoBehaviour
@@ -124,11 +122,11 @@ public class AnimalGroupMode : MonoBehaviour
         // The order string is "count;modelCount;auto,name;name;..." split at the first comma only,
         // so model names may not contain a comma; a missing part makes the indexing or parsing
         // below throw.
-        string[] divprimary = order.Split(divopt, 2);
+        string[] divprimary = order.Split(divopt, 2, System.StringSplitOptions.None);
 
 
         divopt = new string[] { ";" };
-        string[] calinfo = divprimary[0].Split(divopt, 3);
+        string[] calinfo = divprimary[0].Split(divopt, 3, System.StringSplitOptions.None);
 
         tnum = int.Parse(calinfo[0]);
         int gmnum = int.Parse(calinfo[1]);
@@ -137,7 +135,7 @@ public class AnimalGroupMode : MonoBehaviour
         gmname = new string[gmnum];
         // Split is capped at gmnum pieces, so any extra names fold into the last entry rather than
         // being dropped; fewer names than gmnum leaves mnames short and the copy loop throws.
-        string[] mnames = divprimary[1].Split(divopt, gmnum);
+        string[] mnames = divprimary[1].Split(divopt, gmnum, System.StringSplitOptions.None);
         for (int i = 0; i < gmnum; i++)
         {
             gmname[i] = mnames[i];

@@ -641,7 +641,7 @@ public partial class CameraCSharp : MonoBehaviour
         AssetBundle bundle = bundleRequest.assetBundle;
 
         // The asset is kept in info.loadObject so later requests for this model skip the bundle.
-        info.loadObject = bundle.LoadAsset(info.name);
+        info.loadObject = bundle.LoadAsset(info.name) as GameObject;
 
 
         createModelInScene(objinfo, info);
@@ -727,7 +727,7 @@ public partial class CameraCSharp : MonoBehaviour
 
         AssetBundle bundle = bundleRequest.assetBundle;
 
-        info.loadObject = bundle.LoadAsset(info.name);
+        info.loadObject = bundle.LoadAsset(info.name) as GameObject;
 
 
         //如果是从场景定制中来的，有些信息得从场景定制里面获取
@@ -822,7 +822,7 @@ public partial class CameraCSharp : MonoBehaviour
 
         AssetBundle bundle = bundleRequest.assetBundle;
 
-        info.loadObject = bundle.LoadAsset(info.name);
+        info.loadObject = bundle.LoadAsset(info.name) as GameObject;
 
    
         //判断后面是否还有ObjectInfo，如果没有了调启动，如果有了继续转递
@@ -897,32 +897,6 @@ public partial class CameraCSharp : MonoBehaviour
 
         }
 
-
-    }
-
-    IEnumerator asynLoadModel(string bname, ModelInfo info, string[] inputs)
-    {
-        AssetBundleCreateRequest bundleRequest = AssetBundle.LoadFromFileAsync(bname);
-        
-        while (!bundleRequest.isDone)
-        {
-
-            setLoadProgess(bundleRequest.progress.ToString());
-
-            yield return null;
-        }
-
-        AssetBundle bundle = bundleRequest.assetBundle;
-        
-        info.loadObject = bundle.LoadAsset(info.name);
- 
-        createModel(info.name, inputs);
-
-     
-
-        bundle.Unload(false);
-
-        System.GC.Collect();
 
     }
 

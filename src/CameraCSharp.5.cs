@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Vuforia;
 using UnityStandardAssets.Vehicles.Aeroplane;
 using UnityStandardAssets.Vehicles.Car;
-using UnityStandardAssets.Vehicles.Ball;
 using MalbersAnimations;
 using GercStudio.USK.Scripts;
 

@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityStandardAssets.Vehicles.Car;
 using UnityStandardAssets.Vehicles.Aeroplane;
-using UnityEngine.SceneManagement;
 
 public partial class CameraCSharp : MonoBehaviour {
 
@@ -264,20 +262,6 @@ public partial class CameraCSharp : MonoBehaviour {
 			}
 		}
 		driving.isLightUp = false;
-	}
-	
-	/// <summary>
-	/// Despite the name, this only waits one real-time second, so objects can be set up and Vuforia
-	/// can trigger, and then asks the Java side to open the introduction. The input is not used.
-	/// </summary>
-	IEnumerator setDrivingObject(string input)
-	{
-		//format: -1 or 0
-		//wait until set all object
-		yield return new WaitForSecondsRealtime(1);
-		//wait for Vuforia trigging
-		jo.Call("openIntroduction", "");
-
 	}
 	
 	/// <summary>

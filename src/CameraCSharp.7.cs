@@ -5,22 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Timers;
-using UnityEngine.SceneManagement;
-using UnityEngine.PostProcessing;
-using UnityEngine.UI;
 using System.Runtime.CompilerServices;
 using System.Net.Sockets;
 
 public partial class CameraCSharp : MonoBehaviour
 {
-    public enum RenderingMode
-    {
-        Opaque = 0,
-        Cutout = 1,
-        Fade = 2,
-        Transparent = 3,
-    }
-
     /// <summary>
     /// Loads the bundle from a file path, then the prefab named by info.objectName, and builds the
     /// model only if that prefab was found.

@@ -1,18 +1,13 @@
-using JetBrains.Annotations;
 using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using UnityEngine.SocialPlatforms.Impl;
 using GercStudio.USK.Scripts;
-using GestureRecognition;
 using MalbersAnimations;
-using UnityEngine.UI;
 using UnityStandardAssets.Vehicles.Aeroplane;
 using UnityStandardAssets.Vehicles.Car;
 using Vuforia;
-using FingerGestures = GestureRecognition.FingerGestures;
 using Object = System.Object;
 
 public partial class CameraCSharp : MonoBehaviour

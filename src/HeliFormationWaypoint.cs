@@ -32,7 +32,7 @@ public class HeliFormationWaypoint{
 	private Transform[] relocWaypoints;
 
   private Vector3[] points;
-  private float[] distances;
+  protected float[] distances;
 
   public float Length { get; private set; }
 

@@ -1,5 +1,4 @@
 using Vuforia;
-using UnityEngine.SceneManagement;
 using UnityEngine;
 using System;
 

@@ -1,0 +1,66 @@
+// Stand-in for the motorbike package parts on the bike prefabs (global namespace): the AI control
+// (rides toward its target) and the user control (keeps its inputs, start/stop and shift level).
+using PrefabStandIns;
+using UnityEngine;
+
+#pragma warning disable 0414
+
+public class BikeAIControl : TargetFollower
+{
+    public enum BrakeCondition
+    {
+        TargetDirectionDifference,
+        TargetDistance
+    }
+
+    // arrival distance at a waypoint; following another object keeps a bike length more
+    private const float arrivalDistance = 2f;
+    private const float bikeLength = 2f;
+    private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
+    private float fixedVelocity = 8f;
+    private float limitForwardSpeed = float.MaxValue;
+    private bool predictCollision;
+
+    protected override float CurrentSpeed(float distance)
+    {
+        return fixedVelocity < limitForwardSpeed ? fixedVelocity : limitForwardSpeed;
+    }
+
+    public void SetTarget(Transform target) { this.target = target; }
+    public void DelTarget() { target = null; }
+    public void SetStop() { stopped = true; }
+    public void DelStop() { stopped = false; }
+    public void BrakeMoto() { Halt(); }
+
+    public void setBrakeCondition(BrakeCondition condition)
+    {
+        brakeCondition = condition;
+        stoppingDistance = condition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + bikeLength;
+    }
+
+    public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
+    public void setLimitForwardSpeed(float speed) { limitForwardSpeed = speed; }
+    public void setPredictCollision(bool predict) { predictCollision = predict; }
+}
+
+public class BikeUserControl : MonoBehaviour
+{
+    private bool running;
+    private int maxLevel = 5;
+    private float vertical;
+    private float horizontal;
+    private bool handbrake;
+    private bool isStand;
+
+    public void start() { running = true; }
+    public void stop() { running = false; }
+    public void setMaxLevel(int level) { maxLevel = level; }
+
+    public void setUserControl(float vertical, float horizontal, bool handbrake, bool isStand)
+    {
+        this.vertical = vertical;
+        this.horizontal = horizontal;
+        this.handbrake = handbrake;
+        this.isStand = isStand;
+    }
+}

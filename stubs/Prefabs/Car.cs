@@ -1,0 +1,86 @@
+// Stand-in for the Unity Standard Assets car package parts on the car prefabs (namespace
+// UnityStandardAssets.Vehicles.Car): the AI control (moves the car toward its target), the user
+// control (keeps its inputs) and the engine audio (keeps whether it is started).
+using PrefabStandIns;
+using UnityEngine;
+
+#pragma warning disable 0414
+
+namespace UnityStandardAssets.Vehicles.Car
+{
+    public class CarAIControl : TargetFollower
+    {
+        public enum BrakeCondition
+        {
+            TargetDirectionDifference,
+            TargetDistance
+        }
+
+        // arrival distance at a waypoint; following another object keeps a car length more
+        private const float arrivalDistance = 2f;
+        private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
+        private float fixedVelocity = 8f;
+        private float carLength = 4f;
+        private float carWidth = 2f;
+        private float carHeight = 1.5f;
+        private float lateralWanderDistance;
+        private bool predictCollision;
+        private float predictCollisionDis;
+
+        protected override float CurrentSpeed(float distance)
+        {
+            return fixedVelocity;
+        }
+
+        private void UpdateStoppingDistance()
+        {
+            stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + carLength;
+        }
+
+        public void SetTarget(Transform target) { this.target = target; }
+        public void DelTarget() { target = null; }
+        public void SetStop() { stopped = true; }
+        public void DelStop() { stopped = false; }
+        public void BrakeCar() { Halt(); }
+
+        public void setBrakeCondition(BrakeCondition condition)
+        {
+            brakeCondition = condition;
+            UpdateStoppingDistance();
+        }
+
+        public void setDimensions(float length, float width, float height)
+        {
+            carLength = length;
+            carWidth = width;
+            carHeight = height;
+            UpdateStoppingDistance();
+        }
+
+        public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
+        public void setLateralWanderDistance(float distance) { lateralWanderDistance = distance; }
+        public void setPredictCollision(bool predict) { predictCollision = predict; }
+        public void setPredictCollisionDis(float distance) { predictCollisionDis = distance; }
+    }
+
+    public class CarUserControl : MonoBehaviour
+    {
+        private float steering;
+        private float accel;
+        private float footbrake;
+        private float handbrake;
+
+        public void setUserControl(float steering, float accel, float footbrake, float handbrake)
+        {
+            this.steering = steering;
+            this.accel = accel;
+            this.footbrake = footbrake;
+            this.handbrake = handbrake;
+        }
+    }
+
+    public class CarAudio : MonoBehaviour
+    {
+        public bool m_StartedCar;
+    }
+}
