@@ -102,6 +102,7 @@ public class AnimalGroupMode : MonoBehaviour
 
         objinfos = scene.getObjList();
         curPlaneHeight = planeheight;
+        type = "empty";
 
         getOrder();
         createObjsAtBegin();

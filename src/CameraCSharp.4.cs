@@ -411,6 +411,7 @@ public partial class CameraCSharp : MonoBehaviour
         // Made before Save so the string reflects exactly the document written to disk.
         string trans = ConvertXmlToString(xmlDoc);
 
+        Directory.CreateDirectory(Path.GetDirectoryName(xmlPath));
         xmlDoc.Save(xmlPath);
 
 
@@ -614,7 +615,7 @@ public partial class CameraCSharp : MonoBehaviour
             // If the model XML does not register this name, the chain stops here: later objects
             // are not loaded and the mode never starts.
             if(info != null)
-            StartCoroutine(asynLoadModelInScene(bname, info, obj, sm, objlist, uabversion, index));
+            StartCoroutine(asycCreateModel(bname, info, obj, index, sm, objlist, uabversion));
 
 
         }
@@ -673,7 +674,8 @@ public partial class CameraCSharp : MonoBehaviour
 
 
     /// <summary>
-    /// Loads the single multi-plane model on its own, with no chaining and no mode start.
+    /// Loads the single multi-plane model; once it is placed, loadModeModels hands on to
+    /// loadModeModelsInScene, which loads the group's bundles and starts the mode.
     /// </summary>
     private void dynamicLoadMPModelInScene(ObjectInfo MPobj, string uabversion)
     {
@@ -706,7 +708,7 @@ public partial class CameraCSharp : MonoBehaviour
 
 
         if (info != null)
-            StartCoroutine(asynLoadMPModelInScene(bname, info, obj, uabversion));
+            StartCoroutine(loadModeModels(bname, info, obj));
       
 
 
@@ -798,7 +800,7 @@ public partial class CameraCSharp : MonoBehaviour
             info = (ModelInfo)models[mn];
 
             if (info != null)
-                StartCoroutine(asynLoadModelBundleInScene(bname, info, sm, mbl, uabversion, index));
+                StartCoroutine(dynamicLoadModelInSceneBundle(bname, mbl, info, index, sm, uabversion));
 
 
         }

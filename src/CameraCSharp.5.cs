@@ -579,7 +579,7 @@ public partial class CameraCSharp : MonoBehaviour {
 				// input while an avatar is driven.
 				drivingHuman.startAvatar (fpsCameraOper.getFPSCamera());
 				drivingHuman.setSpeed (2);
-				drivingObjInfo.isAnimalDriving = true;
+				drivingObjInfo.isHumanDriving = true;
 			}
 		}
 	}
