@@ -827,6 +827,7 @@ public partial class CameraCSharp : MonoBehaviour
             Destroy(temp.instanceObject);
             temp.carpaintMat.Clear();
         }
+        curScene = newScene;
         //draw new obj
         foreach (ObjectInfo objectInfo in scenes[newScene])
         {
@@ -838,7 +839,6 @@ public partial class CameraCSharp : MonoBehaviour
             objectInfo.init();
             updateObjStatus(objectInfo);
         }
-        curScene = newScene;
         focusObject = -1;
         // -2 never matches a real focus value (-1 or an index), so the next updateFocusObject
         // always calls setFocusObject.
