@@ -621,7 +621,7 @@ public partial class CameraCSharp : MonoBehaviour
             {
                 res = true;
             }
-            else if (mra > 0 && mra < raMax)
+            else if (mra >= 0 && mra < raMax)
             {
                 res = true;
             }
