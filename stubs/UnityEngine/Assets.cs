@@ -111,10 +111,8 @@ namespace UnityEngine
 		/// <summary>A property never set reads as clear (0, 0, 0, 0).</summary>
 		public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : new Color(0f, 0f, 0f, 0f); }
 		public void SetInt(string name, int value) { ints[name] = value; }
-		public int GetInt(string name) { return ints.TryGetValue(name, out int i) ? i : 0; }
 		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
 		/// <summary>-1 means the shader's own queue (2000, "Geometry", for every shader here).</summary>
 		public int renderQueue { get { return m_RenderQueue == -1 ? 2000 : m_RenderQueue; } set { m_RenderQueue = value; } }
 
