@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityStandardAssets.Vehicles.Car;
 using Vuforia;
 using Xunit;
+using static Harness;
 
 // Jobs 1 to 14. Models load with the harness's place "0,0,2,0,60": tan(90° - 60°) * 2 = 1.1547005 m
 // ahead of the camera (at 0,1.5,0) on +z, facing +z.
@@ -375,23 +376,8 @@ public class CameraJobTests
 		}
 	}
 
-	static void Near(float x, float y, float z, Vector3 v)
-	{
-		Assert.Equal(x, v.x, 4);
-		Assert.Equal(y, v.y, 4);
-		Assert.Equal(z, v.z, 4);
-	}
 
-	// Euler angles compared modulo 360.
-	static void Angles(float x, float y, float z, Vector3 e)
-	{
-		Assert.Equal(0, Math.IEEERemainder(e.x - x, 360), 3);
-		Assert.Equal(0, Math.IEEERemainder(e.y - y, 360), 3);
-		Assert.Equal(0, Math.IEEERemainder(e.z - z, 360), 3);
-	}
 
 	static float Clip(Animator animator) => animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
 
-	static object Field(object script, string name) =>
-		script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script);
 }

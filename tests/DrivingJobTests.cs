@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityStandardAssets.Vehicles.Aeroplane;
 using UnityStandardAssets.Vehicles.Car;
 using Xunit;
+using static Harness;
 
 // Jobs 15 to 23. Models load with the harness's place "0,0,2,0,60": tan(30°) * 2 = 1.1547 m ahead
 // on +z, facing +z.
@@ -332,25 +333,10 @@ public class DrivingJobTests
 	static Renderer Part(GameObject model, string name) => model.transform.Find(name).GetComponent<Renderer>();
 
 	// The stand-ins keep their inputs in private fields only.
-	static object Field(Component c, string name) =>
-		c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
 
 	static string State(Component c, params string[] names) => string.Join(",", names.Select(n => Field(c, n)));
 
 	static void Near(Vector3 expected, Vector3 actual) =>
 		Assert.True(Vector3.Distance(expected, actual) < 0.01f, "expected " + expected + ", got " + actual);
 
-	// Compares a comma-separated report field by field, numbers to 2 decimals.
-	static void AssertText(string expected, string actual)
-	{
-		string[] e = expected.Split(',');
-		string[] a = actual.Split(',');
-		Assert.Equal(e.Length, a.Length);
-		for (int i = 0; i < e.Length; i++) {
-			if (float.TryParse(e[i], out float x))
-				Assert.Equal(x, float.Parse(a[i]), 2);
-			else
-				Assert.Equal(e[i], a[i]);
-		}
-	}
 }

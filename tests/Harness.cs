@@ -3,7 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -52,6 +54,37 @@ public class Harness : IDisposable
 
 	/// <summary>The scene's model instances (the clones of loaded prefabs), by prefab name.</summary>
 	public static GameObject Find(string name) => GameObject.Find(name + "(Clone)");
+
+	/// <summary>Asserts v is (x, y, z) to within 1e-4.</summary>
+	public static void Near(float x, float y, float z, Vector3 v) =>
+		Assert.True(Math.Abs(v.x - x) < 1e-4 && Math.Abs(v.y - y) < 1e-4 && Math.Abs(v.z - z) < 1e-4,
+			"expected (" + x + ", " + y + ", " + z + "), got " + v);
+
+	/// <summary>Euler angles compared modulo 360.</summary>
+	public static void Angles(float x, float y, float z, Vector3 e)
+	{
+		Assert.Equal(0, Math.IEEERemainder(e.x - x, 360), 3);
+		Assert.Equal(0, Math.IEEERemainder(e.y - y, 360), 3);
+		Assert.Equal(0, Math.IEEERemainder(e.z - z, 360), 3);
+	}
+
+	/// <summary>A comma-separated text: numbers to within 0.001, the rest exactly.</summary>
+	public static void AssertText(string expected, string actual)
+	{
+		string[] e = expected.Split(','), a = actual.Split(',');
+		Assert.True(e.Length == a.Length, actual);
+		for (int i = 0; i < e.Length; i++)
+		{
+			if (float.TryParse(e[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
+				Assert.True(Math.Abs(x - float.Parse(a[i], CultureInfo.InvariantCulture)) < 1e-3, actual);
+			else
+				Assert.Equal(e[i], a[i]);
+		}
+	}
+
+	/// <summary>A field of a script that only keeps it, read by reflection.</summary>
+	public static object Field(object script, string name) =>
+		script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(script);
 
 	static string Root()
 	{

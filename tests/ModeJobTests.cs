@@ -9,6 +9,7 @@ using UnityStandardAssets.Vehicles.Aeroplane;
 using UnityStandardAssets.Vehicles.Car;
 using Vuforia;
 using Xunit;
+using static Harness;
 
 // Jobs 24 to 34. The camera stands at (0,1.5,0) facing +z, the plane at height 0; group modes lay
 // their objects out from there. A frame is 0.02 s.
@@ -411,35 +412,15 @@ public class ModeJobTests
 	static GameObject[] Objects(Harness h) =>
 		h.arCamera.GetComponent<CameraCSharp>().getObjList().Select(o => o.instanceObject).ToArray();
 
-	static object Field(object o, string name) =>
-		o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
+
+
+
+	// Positions here run to 150 m, past what a float keeps to 1e-4.
 	static void Near(float x, float y, float z, Vector3 v)
 	{
 		Assert.True(Math.Abs(v.x - x) < 1e-3 && Math.Abs(v.y - y) < 1e-3 && Math.Abs(v.z - z) < 1e-3,
 			"expected (" + x + ", " + y + ", " + z + "), got " + v);
-	}
-
-	// Euler angles compared modulo 360.
-	static void Angles(float x, float y, float z, Vector3 e)
-	{
-		Assert.Equal(0, Math.IEEERemainder(e.x - x, 360), 3);
-		Assert.Equal(0, Math.IEEERemainder(e.y - y, 360), 3);
-		Assert.Equal(0, Math.IEEERemainder(e.z - z, 360), 3);
-	}
-
-	// A comma-separated text: numbers to within 0.001, the rest exactly.
-	static void AssertText(string expected, string actual)
-	{
-		string[] e = expected.Split(','), a = actual.Split(',');
-		Assert.True(e.Length == a.Length, actual);
-		for (int i = 0; i < e.Length; i++)
-		{
-			if (float.TryParse(e[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
-				Assert.True(Math.Abs(x - float.Parse(a[i], CultureInfo.InvariantCulture)) < 1e-3, actual);
-			else
-				Assert.Equal(e[i], a[i]);
-		}
 	}
 
 	static void AssertTexts(string[] expected, System.Collections.Generic.List<string> actual)
