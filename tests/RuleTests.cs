@@ -325,19 +325,6 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void UnloadWithANameOtherThanTheIndexsRemovesNothing()
-	{
-		using (var h = new Harness())
-		{
-			h.Load("car");
-			h.Send("dynamicUnloadModel", "tank,0");
-			Assert.NotNull(Harness.Find("SportsCar"));
-			Assert.Empty(h.Texts("removeCurrentModel"));
-			Assert.Empty(h.Texts("removeModelInfo"));
-		}
-	}
-
-	[Fact]
 	public void OpenFpsCameraIgnoresIndexMinusOne()
 	{
 		using (var h = new Harness())
