@@ -617,7 +617,7 @@ public partial class CameraCSharp : MonoBehaviour
         else
         {
             // Wrapped window: the point is inside if it is above raMin or below raMax.
-            if (mra > raMin && mra < 360)
+            if (mra > raMin && mra <= 360)
             {
                 res = true;
             }

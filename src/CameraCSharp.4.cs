@@ -697,10 +697,13 @@ public partial class CameraCSharp : MonoBehaviour
         XmlDocument xmlDoc = new XmlDocument();
         XmlReaderSettings settings = new XmlReaderSettings();
 
-        xmlDoc.Load(XmlReader.Create(mxml, settings));
+        if (models[obj.modelName] == null)
+        {
+            xmlDoc.Load(XmlReader.Create(mxml, settings));
 
-        xmlToModels(xmlDoc);
-        xmlDoc.RemoveAll();
+            xmlToModels(xmlDoc);
+            xmlDoc.RemoveAll();
+        }
 
         info = (ModelInfo)models[obj.modelName];
 

@@ -377,6 +377,20 @@ public class CameraJobTests
 	}
 
 
+	[Fact]
+	public void LoadAMultiPlaneSceneSetWhileItsModelIsStillLoaded()
+	{
+		using (var h = new Harness())
+		{
+			h.Send("dynamicLoadSceneSet", "Tower,first,tower,0,Local", 40);
+			h.Send("switchModel", "1,0");
+			h.Send("dynamicLoadSceneSet", "Tower,second,tower,0,Local", 40);
+			Assert.Equal(2, h.Texts("setCurrentSceneInfoWithSceneSet").Count);
+			Assert.Equal(2, h.Texts("setCurrentModel").Count(t => t == "building,0,0,10,0,0,0,True,False"));
+			Assert.Equal(2, h.Texts("startHeliFormationModeFromUnity").Count);
+		}
+	}
+
 
 	static float Clip(Animator animator) => animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
 

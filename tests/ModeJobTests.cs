@@ -231,6 +231,35 @@ public class ModeJobTests
 		}
 	}
 
+	// A multi-plane animal-group set: the herd is laid out from the set's camera location and
+	// plane height, on the deck 4 m up.
+	const string HerdSet = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<arscenes load=""1"">
+  <arscene scenename=""Herd"" des=""Horses on a deck"" mode=""animalgroup"" multiplane=""True"">
+    <multiplaneobject modelname=""building"" x=""0"" y=""0"" z=""10"" r1=""0"" r2=""0"" r3=""0"" role=""empty"" />
+    <initlocation cx=""0"" cy=""5.5"" cz=""0"" cr1=""0"" cr2=""0"" cr3=""0"" planeheight=""4"" />
+    <animalgroup>3;1;true,horse</animalgroup>
+  </arscene>
+</arscenes>";
+
+	[Fact]
+	public void AnimalGroupInAMultiPlaneSceneStandsOnTheSetsPlane()
+	{
+		using (var h = new Harness())
+		{
+			string dir = Path.Combine(h.data, "ARCarShow_LocalScenes", "herd");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "herd.xml"), HerdSet);
+			h.Send("dynamicLoadSceneSet", "Herd,Horses on a deck,herd,0,Local", 40);
+			Assert.Equal("3;1;true,horse", h.Last("startAnimalGroupModeFromUnity"));
+			h.Send("setAnimalGroupModeInScene", "3;1;true,horse", 0);
+			Assert.Equal(new[] { "horse,1,True", "horse,2,True", "horse,3,True" }, h.Texts("updateModelStatus"));
+			GameObject[] herd = Objects(h).Skip(1).ToArray();
+			Assert.All(herd, x => Assert.Equal(4, x.transform.position.y, 4));
+			Assert.All(herd, x => Assert.True(x.GetComponent<AnimalAIControl>().enabled));
+		}
+	}
+
 	[Fact]
 	public void FpsViewMountsOnTheModelsFrontOrBackTargetAndResizes()
 	{

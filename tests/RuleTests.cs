@@ -160,6 +160,9 @@ public class RuleTests
 			h.Load("car", "0,0,2,0,45");
 			h.Load("car", "0,0,2,90,45");
 			Assert.Equal("0", Focus(h));
+			// Car 2, nearer and a hair left of straight ahead: dx < 0 gives bearing 270 + 90 = 360.
+			h.Load("car", "0,0,1,-0.000001,45");
+			Assert.Equal("2", Focus(h));
 		}
 	}
 
