@@ -36,7 +36,6 @@ namespace UnityStandardAssets.Vehicles.Aeroplane
             return cruiseSpeed * throttleRatio * power;
         }
 
-        public void SetTarget(Transform target) { this.target = target; }
         public void setLanding(bool landing) { SetLandingState(landing); }
         public void setLanding(bool landing, float height) { SetLandingState(landing, height); }
         public bool getLanding() { return landing; }

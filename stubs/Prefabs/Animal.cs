@@ -29,11 +29,7 @@ namespace MalbersAnimations
             stoppingDistance = 1.5f;
         }
 
-        public float StoppingDistance
-        {
-            get { return stoppingDistance; }
-            set { stoppingDistance = value; }
-        }
+        public float StoppingDistance { set { stoppingDistance = value; } }
 
         protected override float CurrentSpeed(float distance)
         {
@@ -59,8 +55,6 @@ namespace MalbersAnimations
         }
 
         public void setAnimalSpeed(int speed) { speedLevel = speed; }
-        public void SetStop() { stopped = true; }
-        public void DelStop() { stopped = false; }
         public void BrakeAnimal() { Halt(); }
         public bool getArrived() { return Arrived(); }
         public bool getPreArrived() { return PreArrived(); }

@@ -48,10 +48,6 @@ namespace GercStudio.USK.Scripts
             Halt();
         }
 
-        public void SetTarget(Transform target) { this.target = target; }
-        public void DelTarget() { target = null; }
-        public void SetStop() { stopped = true; }
-        public void DelStop() { stopped = false; }
         public void BrakeHuman() { Halt(); }
         public bool getArrived() { return Arrived(); }
         public bool getPreArrived() { return PreArrived(); }

@@ -7,36 +7,21 @@ using UnityEngine;
 
 public class BikeAIControl : TargetFollower
 {
-    public enum BrakeCondition
-    {
-        TargetDirectionDifference,
-        TargetDistance
-    }
-
-    // arrival distance at a waypoint; following another object keeps a bike length more
-    private const float arrivalDistance = 2f;
-    private const float bikeLength = 2f;
-    private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
     private float fixedVelocity = 8f;
     private float limitForwardSpeed = float.MaxValue;
     private bool predictCollision;
+
+    public BikeAIControl()
+    {
+        length = 2f;
+    }
 
     protected override float CurrentSpeed(float distance)
     {
         return fixedVelocity < limitForwardSpeed ? fixedVelocity : limitForwardSpeed;
     }
 
-    public void SetTarget(Transform target) { this.target = target; }
-    public void DelTarget() { target = null; }
-    public void SetStop() { stopped = true; }
-    public void DelStop() { stopped = false; }
     public void BrakeMoto() { Halt(); }
-
-    public void setBrakeCondition(BrakeCondition condition)
-    {
-        brakeCondition = condition;
-        stoppingDistance = condition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + bikeLength;
-    }
 
     public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
     public void setLimitForwardSpeed(float speed) { limitForwardSpeed = speed; }

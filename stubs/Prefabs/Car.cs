@@ -10,48 +10,28 @@ namespace UnityStandardAssets.Vehicles.Car
 {
     public class CarAIControl : TargetFollower
     {
-        public enum BrakeCondition
-        {
-            TargetDirectionDifference,
-            TargetDistance
-        }
-
-        // arrival distance at a waypoint; following another object keeps a car length more
-        private const float arrivalDistance = 2f;
-        private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
         private float fixedVelocity = 8f;
-        private float carLength = 4f;
         private float carWidth = 2f;
         private float carHeight = 1.5f;
         private float lateralWanderDistance;
         private bool predictCollision;
         private float predictCollisionDis;
 
+        public CarAIControl()
+        {
+            length = 4f;
+        }
+
         protected override float CurrentSpeed(float distance)
         {
             return fixedVelocity;
         }
 
-        private void UpdateStoppingDistance()
-        {
-            stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + carLength;
-        }
-
-        public void SetTarget(Transform target) { this.target = target; }
-        public void DelTarget() { target = null; }
-        public void SetStop() { stopped = true; }
-        public void DelStop() { stopped = false; }
         public void BrakeCar() { Halt(); }
-
-        public void setBrakeCondition(BrakeCondition condition)
-        {
-            brakeCondition = condition;
-            UpdateStoppingDistance();
-        }
 
         public void setDimensions(float length, float width, float height)
         {
-            carLength = length;
+            this.length = length;
             carWidth = width;
             carHeight = height;
             UpdateStoppingDistance();

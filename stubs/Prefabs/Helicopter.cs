@@ -21,7 +21,6 @@ public class HelicopterAIController : TargetFollower
         return cruiseSpeed;
     }
 
-    public void SetTarget(Transform target) { this.target = target; }
     public void setLanding(bool landing) { SetLandingState(landing); }
     public bool getLanding() { return landing; }
 }

@@ -7,17 +7,7 @@ using UnityEngine;
 
 public class TankAIController : TargetFollower
 {
-    public enum BrakeCondition
-    {
-        TargetDirectionDifference,
-        TargetDistance
-    }
-
-    // arrival distance at a waypoint; following another object keeps a tank length more
-    private const float arrivalDistance = 2f;
-    private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
     private float fixedVelocity = 5f;
-    private float tankLength = 6f;
     private float tankWidth = 3f;
     private float tankHeight = 2.5f;
     private float cautiousSpeedFactor = 0.05f;
@@ -29,16 +19,12 @@ public class TankAIController : TargetFollower
     public TankAIController()
     {
         started = false;
+        length = 6f;
     }
 
     protected override float CurrentSpeed(float distance)
     {
         return fixedVelocity;
-    }
-
-    private void UpdateStoppingDistance()
-    {
-        stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + tankLength;
     }
 
     public void startEngine() { started = true; }
@@ -56,20 +42,11 @@ public class TankAIController : TargetFollower
         this.targetFlag = targetFlag;
     }
 
-    public void DelTarget() { target = null; }
-    public void SetStop() { stopped = true; }
-    public void DelStop() { stopped = false; }
     public void BrakeTank() { Halt(); }
-
-    public void setBrakeCondition(BrakeCondition condition)
-    {
-        brakeCondition = condition;
-        UpdateStoppingDistance();
-    }
 
     public void setDimensions(float length, float width, float height)
     {
-        tankLength = length;
+        this.length = length;
         tankWidth = width;
         tankHeight = height;
         UpdateStoppingDistance();

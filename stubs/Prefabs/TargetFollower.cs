@@ -7,6 +7,17 @@ namespace PrefabStandIns
 {
     public abstract class TargetFollower : MonoBehaviour
     {
+        public enum BrakeCondition
+        {
+            TargetDirectionDifference,
+            TargetDistance
+        }
+
+        // arrival distance at a waypoint; a vehicle following another object keeps its length more
+        private const float arrivalDistance = 2f;
+        private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
+        // vehicle length (car, tank, bike)
+        protected float length;
         // current target; null holds the object where it is
         protected Transform target;
         // false for the AIs that wait for their start call (animal, avatar, tank engine)
@@ -30,6 +41,22 @@ namespace PrefabStandIns
 
         // speed in m/s for a target this far away
         protected abstract float CurrentSpeed(float distance);
+
+        public void SetTarget(Transform target) { this.target = target; }
+        public void DelTarget() { target = null; }
+        public void SetStop() { stopped = true; }
+        public void DelStop() { stopped = false; }
+
+        public void setBrakeCondition(BrakeCondition condition)
+        {
+            brakeCondition = condition;
+            UpdateStoppingDistance();
+        }
+
+        protected void UpdateStoppingDistance()
+        {
+            stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + length;
+        }
 
         protected float TargetDistance()
         {

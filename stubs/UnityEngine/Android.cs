@@ -9,11 +9,10 @@ namespace UnityEngine
 {
 	public class AndroidJavaObject
 	{
-		readonly string className;
 		/// <summary>Each Call(name, args) as "name: args joined with ','".</summary>
 		public readonly List<string> calls = new List<string>();
 
-		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+		public AndroidJavaObject(string className, params object[] args) { }
 
 		public void Call(string methodName, params object[] args)
 		{
@@ -21,8 +20,6 @@ namespace UnityEngine
 			for (int i = 0; i < parts.Length; i++) parts[i] = Convert.ToString(args[i], CultureInfo.InvariantCulture);
 			calls.Add(methodName + ": " + string.Join(",", parts));
 		}
-
-		public override string ToString() { return className; }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

@@ -72,7 +72,6 @@ namespace UnityEngine
 		readonly string m_Text;
 		public TextAsset(string text) { m_Text = text ?? ""; }
 		public string text { get { return m_Text; } }
-		public override string ToString() { return m_Text; }
 	}
 
 	public class Shader : Object
@@ -113,10 +112,8 @@ namespace UnityEngine
 		public void SetInt(string name, int value) { ints[name] = value; }
 		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		/// <summary>-1 means the shader's own queue (2000, "Geometry", for every shader here).</summary>
-		public int renderQueue { get { return m_RenderQueue == -1 ? 2000 : m_RenderQueue; } set { m_RenderQueue = value; } }
-
-		internal override Object CloneAsset() { return new Material(this) { name = name + "(Clone)" }; }
+		/// <summary>-1 means the shader's own queue.</summary>
+		public int renderQueue { set { m_RenderQueue = value; } }
 	}
 
 	/// <summary>
@@ -131,11 +128,7 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 
-		public Material sharedMaterial
-		{
-			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-			set { SetSlot0(value); }
-		}
+		public Material sharedMaterial { get { return m_Materials.Length > 0 ? m_Materials[0] : null; } }
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_Materials.Clone(); }
@@ -149,7 +142,6 @@ namespace UnityEngine
 				Instance(0);
 				return m_Materials[0];
 			}
-			set { SetSlot0(value); }
 		}
 		public Material[] materials
 		{
@@ -159,12 +151,6 @@ namespace UnityEngine
 				return (Material[])m_Materials.Clone();
 			}
 			set { sharedMaterials = value; }
-		}
-
-		void SetSlot0(Material m)
-		{
-			if (m_Materials.Length == 0) m_Materials = new Material[1];
-			m_Materials[0] = m;
 		}
 
 		void Instance(int i)
@@ -367,7 +353,6 @@ namespace UnityEngine.Rendering
 {
 	public enum BlendMode
 	{
-		Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5,
-		OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10
+		Zero = 0, One = 1, SrcAlpha = 5, OneMinusSrcAlpha = 10
 	}
 }

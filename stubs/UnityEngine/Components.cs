@@ -11,22 +11,17 @@ namespace UnityEngine
 		// The stand-in display, in pixels (a landscape phone screen).
 		internal const float ScreenWidth = 1920f, ScreenHeight = 1080f;
 
-		float? m_Aspect;
 		Matrix4x4? m_Projection;
 
 		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
+		public float nearClipPlane { get; } = 0.3f;
+		public float farClipPlane { get; } = 1000f;
 		public float orthographicSize { get; set; } = 5f;
 		/// <summary>The viewport, in fractions of the screen.</summary>
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-		/// <summary>Width over height of the viewport on the stand-in display, until set.</summary>
-		public float aspect
-		{
-			get { return m_Aspect ?? ScreenWidth * rect.width / (ScreenHeight * rect.height); }
-			set { m_Aspect = value; }
-		}
+		/// <summary>Width over height of the viewport on the stand-in display.</summary>
+		public float aspect { get { return ScreenWidth * rect.width / (ScreenHeight * rect.height); } }
 
 		/// <summary>Computed from fieldOfView, aspect and the clip planes until a matrix is set.</summary>
 		public Matrix4x4 projectionMatrix
@@ -53,16 +48,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>The ray from the camera through a point given in screen pixels.</summary>
-		public Ray ScreenPointToRay(Vector3 pos)
-		{
-			Rect r = rect;
-			float nx = (pos.x / ScreenWidth - r.x) / r.width * 2f - 1f;
-			float ny = (pos.y / ScreenHeight - r.y) / r.height * 2f - 1f;
-			float t = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
-			Vector3 local = new Vector3(nx * t * aspect, ny * t, 1f);
-			Quaternion q = transform.rotation;
-			return new Ray(transform.position + q * (local * nearClipPlane), q * local);
-		}
+		public Ray ScreenPointToRay(Vector3 pos) { return new Ray(); }
 	}
 
 	public class Light : Behaviour { }

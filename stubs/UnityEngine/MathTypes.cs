@@ -54,13 +54,6 @@ namespace UnityEngine
 				m32 = -1f,
 			};
 		}
-
-		public override string ToString()
-		{
-			var c = CultureInfo.InvariantCulture;
-			return string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-				m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
-		}
 	}
 
 	public static class Mathf
@@ -102,7 +95,6 @@ namespace UnityEngine
 	{
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 
@@ -132,13 +124,8 @@ namespace UnityEngine
 		}
 	}
 
-	public struct Ray
-	{
-		Vector3 m_Direction;
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_Direction = direction.normalized; }
-	}
+	/// <summary>A ray from the camera; there is no physics here, so nothing reads where it runs.</summary>
+	public struct Ray { }
 
 	/// <summary>What a raycast hit; there is no physics here, so nothing is ever hit.</summary>
 	public struct RaycastHit

@@ -26,35 +26,20 @@ namespace UnityEngine
 			return ReferenceEquals(x, y);
 		}
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
-		public static implicit operator bool(Object o) { return Alive(o); }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && !Alive(this); }
 		public override int GetHashCode() { return RuntimeHelpers.GetHashCode(this); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		// ---- Instantiate ----
-		public static Object Instantiate(Object original) { return CloneObject(original, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return CloneObject(original, position, rotation);
-		}
-		public static T Instantiate<T>(T original) where T : Object { return (T)CloneObject(original, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)CloneObject(original, position, rotation);
 		}
 
-		internal virtual Object CloneAsset()
-		{
-			Object copy = (Object)MemberwiseClone();
-			copy.name = name + "(Clone)";
-			return copy;
-		}
-
-		static Object CloneObject(Object original, Vector3? position, Quaternion? rotation)
+		static Object CloneObject(Object original, Vector3 position, Quaternion rotation)
 		{
 			if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject srcRoot = original is GameObject g ? g : original is Component c ? c.gameObject : null;
-			if (srcRoot == null) return original.CloneAsset();
+			GameObject srcRoot = original as GameObject ?? ((Component)original).gameObject;
 
 			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			var pairs = new List<KeyValuePair<Component, Component>>();
@@ -62,8 +47,8 @@ namespace UnityEngine
 			foreach (var p in pairs) CopyFields(p.Key, p.Value, map);
 			root.name = srcRoot.name + "(Clone)";
 			Transform t = root.transform;
-			t.localPosition = position ?? srcRoot.transform.position;
-			t.localRotation = rotation ?? srcRoot.transform.rotation;
+			t.localPosition = position;
+			t.localRotation = rotation;
 			PlayerLoop.AddToScene(root);
 			return map[original];
 		}

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: the scene's objects, the Awake/OnEnable/Start/
 // FixedUpdate/Update/LateUpdate/OnDisable/OnDestroy messages, coroutines (Coroutine,
-// WaitForSeconds, WaitForSecondsRealtime, AsyncOperation) and Time. The host and the tests run it
+// WaitForSeconds, AsyncOperation) and Time. The host and the tests run it
 // frame by frame with PlayerLoop.Step; PlayerLoop.Reset empties everything for a fresh scene.
 using System;
 using System.Collections;
@@ -255,7 +255,6 @@ namespace UnityEngine
 			co.yieldFrame = Time.frameCount;
 			co.wait = y;
 			if (y is WaitForSeconds w) co.resumeAt = Time.timeAsDouble + w.seconds;
-			else if (y is WaitForSecondsRealtime r) co.resumeAt = Time.timeAsDouble + r.waitTime;
 			else if (y is IEnumerator nested) co.wait = StartCoroutine(co.owner, nested);
 		}
 
@@ -265,7 +264,6 @@ namespace UnityEngine
 			switch (co.wait)
 			{
 				case WaitForSeconds _:
-				case WaitForSecondsRealtime _:
 					return Time.timeAsDouble >= co.resumeAt - 1e-6;
 				case AsyncOperation op:
 					return op.isDone;
@@ -300,7 +298,6 @@ namespace UnityEngine
 		/// <summary>Frames begun so far; frame n (1-based) runs at time (n - 1) * 0.02 s.</summary>
 		public static int frameCount { get; internal set; }
 		internal static double timeAsDouble { get { return Math.Max(0, frameCount - 1) * (double)PlayerLoop.FrameTime; } }
-		public static float time { get { return (float)timeAsDouble; } }
 		public static float deltaTime { get { return PlayerLoop.FrameTime; } }
 		public static float fixedDeltaTime { get { return PlayerLoop.FrameTime; } }
 	}
@@ -322,13 +319,6 @@ namespace UnityEngine
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
-	/// <summary>Waits in real time; here real time is the loop's time (0.02 s a frame).</summary>
-	public class WaitForSecondsRealtime
-	{
-		public float waitTime { get; set; }
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
 	}
 
 	/// <summary>

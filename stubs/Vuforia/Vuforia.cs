@@ -111,15 +111,12 @@ namespace Vuforia
 		public enum FocusMode
 		{
 			FOCUS_MODE_NORMAL,
-			FOCUS_MODE_TRIGGERAUTO,
-			FOCUS_MODE_CONTINUOUSAUTO,
-			FOCUS_MODE_INFINITY,
-			FOCUS_MODE_MACRO
+			FOCUS_MODE_CONTINUOUSAUTO
 		}
 
 		public class CameraField
 		{
-			public enum DataType { TypeString, TypeInt64, TypeFloat, TypeBool, TypeDataBuffer, TypeUnknown }
+			public enum DataType { TypeString, TypeFloat }
 			public string Key;
 			public DataType Type;
 		}
