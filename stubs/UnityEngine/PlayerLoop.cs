@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop: the scene's objects, the Awake/OnEnable/Start/
 // FixedUpdate/Update/LateUpdate/OnDisable/OnDestroy messages, coroutines (Coroutine,
-// WaitForSeconds, AsyncOperation) and Time. The host and the tests run it
-// frame by frame with PlayerLoop.Step; PlayerLoop.Reset empties everything for a fresh scene.
+// WaitForSeconds, AsyncOperation) and Time. The host and the tests run it frame by frame with
+// PlayerLoop.Step; PlayerLoop.Reset empties everything for a fresh scene.
 using System;
 using System.Collections;
 using System.Collections.Generic;
