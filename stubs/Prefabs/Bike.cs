@@ -5,15 +5,14 @@ using UnityEngine;
 
 #pragma warning disable 0414
 
-public class BikeAIControl : TargetFollower
+public class BikeAIControl : VehicleFollower
 {
-    private float fixedVelocity = 8f;
     private float limitForwardSpeed = float.MaxValue;
-    private bool predictCollision;
 
     public BikeAIControl()
     {
         length = 2f;
+        fixedVelocity = 8f;
     }
 
     protected override float CurrentSpeed(float distance)
@@ -22,10 +21,7 @@ public class BikeAIControl : TargetFollower
     }
 
     public void BrakeMoto() { Halt(); }
-
-    public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
     public void setLimitForwardSpeed(float speed) { limitForwardSpeed = speed; }
-    public void setPredictCollision(bool predict) { predictCollision = predict; }
 }
 
 public class BikeUserControl : MonoBehaviour

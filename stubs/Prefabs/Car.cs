@@ -8,38 +8,17 @@ using UnityEngine;
 
 namespace UnityStandardAssets.Vehicles.Car
 {
-    public class CarAIControl : TargetFollower
+    public class CarAIControl : VehicleFollower
     {
-        private float fixedVelocity = 8f;
-        private float carWidth = 2f;
-        private float carHeight = 1.5f;
-        private float lateralWanderDistance;
-        private bool predictCollision;
         private float predictCollisionDis;
 
         public CarAIControl()
         {
             length = 4f;
-        }
-
-        protected override float CurrentSpeed(float distance)
-        {
-            return fixedVelocity;
+            fixedVelocity = 8f;
         }
 
         public void BrakeCar() { Halt(); }
-
-        public void setDimensions(float length, float width, float height)
-        {
-            this.length = length;
-            carWidth = width;
-            carHeight = height;
-            UpdateStoppingDistance();
-        }
-
-        public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
-        public void setLateralWanderDistance(float distance) { lateralWanderDistance = distance; }
-        public void setPredictCollision(bool predict) { predictCollision = predict; }
         public void setPredictCollisionDis(float distance) { predictCollisionDis = distance; }
     }
 

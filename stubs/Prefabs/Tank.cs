@@ -5,14 +5,9 @@ using UnityEngine;
 
 #pragma warning disable 0414
 
-public class TankAIController : TargetFollower
+public class TankAIController : VehicleFollower
 {
-    private float fixedVelocity = 5f;
-    private float tankWidth = 3f;
-    private float tankHeight = 2.5f;
     private float cautiousSpeedFactor = 0.05f;
-    private float lateralWanderDistance;
-    private bool predictCollision;
     private Transform aimTarget;
     private bool targetFlag;
 
@@ -20,11 +15,7 @@ public class TankAIController : TargetFollower
     {
         started = false;
         length = 6f;
-    }
-
-    protected override float CurrentSpeed(float distance)
-    {
-        return fixedVelocity;
+        fixedVelocity = 5f;
     }
 
     public void startEngine() { started = true; }
@@ -43,19 +34,7 @@ public class TankAIController : TargetFollower
     }
 
     public void BrakeTank() { Halt(); }
-
-    public void setDimensions(float length, float width, float height)
-    {
-        this.length = length;
-        tankWidth = width;
-        tankHeight = height;
-        UpdateStoppingDistance();
-    }
-
-    public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
     public void setCautiousSpeedFactor(float factor) { cautiousSpeedFactor = factor; }
-    public void setLateralWanderDistance(float distance) { lateralWanderDistance = distance; }
-    public void setPredictCollision(bool predict) { predictCollision = predict; }
 }
 
 public class TankUserController : MonoBehaviour

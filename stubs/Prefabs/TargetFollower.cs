@@ -1,23 +1,15 @@
 // Stand-in shared by the asset-package AI controllers on the downloaded model prefabs (car, bike,
 // tank, helicopter and plane AI, Malbers animal AI, USK avatar AI): instead of driving a physics
 // engine, each FixedUpdate it moves its object straight toward the live position of its target.
+// VehicleFollower adds what the car, tank and bike AIs share.
 using UnityEngine;
+
+#pragma warning disable 0414
 
 namespace PrefabStandIns
 {
     public abstract class TargetFollower : MonoBehaviour
     {
-        public enum BrakeCondition
-        {
-            TargetDirectionDifference,
-            TargetDistance
-        }
-
-        // arrival distance at a waypoint; a vehicle following another object keeps its length more
-        private const float arrivalDistance = 2f;
-        private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
-        // vehicle length (car, tank, bike)
-        protected float length;
         // current target; null holds the object where it is
         protected Transform target;
         // false for the AIs that wait for their start call (animal, avatar, tank engine)
@@ -46,17 +38,6 @@ namespace PrefabStandIns
         public void DelTarget() { target = null; }
         public void SetStop() { stopped = true; }
         public void DelStop() { stopped = false; }
-
-        public void setBrakeCondition(BrakeCondition condition)
-        {
-            brakeCondition = condition;
-            UpdateStoppingDistance();
-        }
-
-        protected void UpdateStoppingDistance()
-        {
-            stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + length;
-        }
 
         protected float TargetDistance()
         {
@@ -160,5 +141,56 @@ namespace PrefabStandIns
                 takenOff = false;
             }
         }
+    }
+
+    /// <summary>
+    /// The ground vehicles' AI (car, tank, bike): a fixed speed, the dimensions and settings it is
+    /// given, and a brake condition that sets how far short of its target it stops.
+    /// </summary>
+    public abstract class VehicleFollower : TargetFollower
+    {
+        public enum BrakeCondition
+        {
+            TargetDirectionDifference,
+            TargetDistance
+        }
+
+        // arrival distance at a waypoint; following another object keeps the vehicle's length more
+        private const float arrivalDistance = 2f;
+        private BrakeCondition brakeCondition = BrakeCondition.TargetDistance;
+        protected float length;
+        private float width;
+        private float height;
+        protected float fixedVelocity;
+        private float lateralWanderDistance;
+        private bool predictCollision;
+
+        protected override float CurrentSpeed(float distance)
+        {
+            return fixedVelocity;
+        }
+
+        public void setBrakeCondition(BrakeCondition condition)
+        {
+            brakeCondition = condition;
+            UpdateStoppingDistance();
+        }
+
+        public void setDimensions(float length, float width, float height)
+        {
+            this.length = length;
+            this.width = width;
+            this.height = height;
+            UpdateStoppingDistance();
+        }
+
+        private void UpdateStoppingDistance()
+        {
+            stoppingDistance = brakeCondition == BrakeCondition.TargetDistance ? arrivalDistance : arrivalDistance + length;
+        }
+
+        public void setFixedVelocity(float velocity) { fixedVelocity = velocity; }
+        public void setLateralWanderDistance(float distance) { lateralWanderDistance = distance; }
+        public void setPredictCollision(bool predict) { predictCollision = predict; }
     }
 }
