@@ -1,5 +1,6 @@
 using System.Collections;
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -252,7 +253,8 @@ public partial class CameraCSharp : MonoBehaviour {
 			// Derived dimensions are computed only after every optional size field has been read.
 			mInfo.updateDimensions();
 			
-			models.Add (mInfo.name, mInfo);
+			// Set by name, so a model whose earlier load found no prefab is read afresh.
+			models[mInfo.name] = mInfo;
 		}
 		
 	}
@@ -371,14 +373,15 @@ public partial class CameraCSharp : MonoBehaviour {
 					}
 				} else {
 					// While SLAM drives the camera, the pose flows the other way. The transform is
-					// checked for drift and then sent to the host as "x,y,z,rx,ry,rz".
+					// checked for drift and then sent to the host as "x,y,z,rx,ry,rz", each number with
+					// a decimal point whatever the device's locale.
 					checkSlamShift ();
-					string tmpstr = this.transform.position.x.ToString() + ","
-					+ this.transform.position.y.ToString() + ","
-					+ this.transform.position.z.ToString() + ","
-					+ this.transform.rotation.eulerAngles.x.ToString() + ","
-					+ this.transform.rotation.eulerAngles.y.ToString() + ","
-					+ this.transform.rotation.eulerAngles.z.ToString();
+					string tmpstr = this.transform.position.x.ToString(CultureInfo.InvariantCulture) + ","
+					+ this.transform.position.y.ToString(CultureInfo.InvariantCulture) + ","
+					+ this.transform.position.z.ToString(CultureInfo.InvariantCulture) + ","
+					+ this.transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture) + ","
+					+ this.transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture) + ","
+					+ this.transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture);
 					
 					setSlamTransform(tmpstr);
 				}

@@ -156,7 +156,8 @@ public partial class CameraCSharp : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes the focused model the gesture target and unpins it.
+    /// Pins the previous gesture target, then makes the focused model the gesture target and
+    /// unpins it.
     /// </summary>
     private void unfixedModel()
     {
@@ -166,7 +167,7 @@ public partial class CameraCSharp : MonoBehaviour
 
         if (gestureMovObject != -1)
         {
-            ObjectInfo obj = objectinfolist[focusObject];
+            ObjectInfo obj = objectinfolist[gestureMovObject];
             if (obj.instanceObject != null && !obj.isFixed)
                 obj.isFixed = true;
         }
@@ -840,6 +841,7 @@ public partial class CameraCSharp : MonoBehaviour
             updateObjStatus(objectInfo);
         }
         focusObject = -1;
+        gestureMovObject = -1;
         // -2 never matches a real focus value (-1 or an index), so the next updateFocusObject
         // always calls setFocusObject.
         preFocusObject = -2;
@@ -932,7 +934,8 @@ public partial class CameraCSharp : MonoBehaviour
             path = Application.persistentDataPath + "/" + ss[2] + "/" + ss[2] + ".xml";
         XmlDocument doc = new XmlDocument();
         XmlReaderSettings settings = new XmlReaderSettings();
-        doc.Load(XmlReader.Create(path, settings));
+        using (XmlReader reader = XmlReader.Create(path, settings))
+            doc.Load(reader);
 
         // The root mode decides the layout: the five group modes store an order string, and any
         // other mode lists its objects one by one.

@@ -605,7 +605,8 @@ public partial class CameraCSharp : MonoBehaviour
             XmlDocument xmlDoc = new XmlDocument();
             XmlReaderSettings settings = new XmlReaderSettings();
 
-            xmlDoc.Load(XmlReader.Create(mxml, settings));
+            using (XmlReader reader = XmlReader.Create(mxml, settings))
+                xmlDoc.Load(reader);
 
             xmlToModels(xmlDoc);
             xmlDoc.RemoveAll();
@@ -699,7 +700,8 @@ public partial class CameraCSharp : MonoBehaviour
 
         if (models[obj.modelName] == null)
         {
-            xmlDoc.Load(XmlReader.Create(mxml, settings));
+            using (XmlReader reader = XmlReader.Create(mxml, settings))
+                xmlDoc.Load(reader);
 
             xmlToModels(xmlDoc);
             xmlDoc.RemoveAll();
@@ -795,7 +797,8 @@ public partial class CameraCSharp : MonoBehaviour
             XmlDocument xmlDoc = new XmlDocument();
             XmlReaderSettings settings = new XmlReaderSettings();
 
-            xmlDoc.Load(XmlReader.Create(mxml, settings));
+            using (XmlReader reader = XmlReader.Create(mxml, settings))
+                xmlDoc.Load(reader);
 
             xmlToModels(xmlDoc);
             xmlDoc.RemoveAll();
@@ -889,7 +892,8 @@ public partial class CameraCSharp : MonoBehaviour
             XmlDocument xmlDoc = new XmlDocument();
             XmlReaderSettings settings = new XmlReaderSettings();
 
-            xmlDoc.Load(XmlReader.Create(mxml, settings));
+            using (XmlReader reader = XmlReader.Create(mxml, settings))
+                xmlDoc.Load(reader);
 
             xmlToModels(xmlDoc);
             xmlDoc.RemoveAll();

@@ -224,7 +224,7 @@ public partial class CameraCSharp : MonoBehaviour {
 
 	/// <summary>
 	/// The minimap follows the driven object only while the FPS view is open at full size and an
-	/// object is being driven. Otherwise it targets a new object at the origin rotated 90 degrees
+	/// object is being driven. Otherwise it targets one object at the origin rotated 90 degrees
 	/// about X, which looks straight down.
 	/// </summary>
 	private void updateMiniMapCamera(){
@@ -234,13 +234,17 @@ public partial class CameraCSharp : MonoBehaviour {
 				ObjectInfo drivingObjInfo = objInfos [drivingObject];
 				mimiCameraOper.setTarget (drivingObjInfo.instanceObject.transform);
 			}else {
-				GameObject obj = new GameObject ();
+				if (miniMapOrigin == null)
+					miniMapOrigin = new GameObject ();
+				GameObject obj = miniMapOrigin;
 				obj.transform.position = new Vector3 (0, 0, 0);
 				obj.transform.rotation = Quaternion.Euler (90, 0, 0);
 				mimiCameraOper.setTarget (obj.transform);
 			}
 		} else {
-			GameObject obj = new GameObject ();
+			if (miniMapOrigin == null)
+				miniMapOrigin = new GameObject ();
+			GameObject obj = miniMapOrigin;
 			obj.transform.position = new Vector3 (0, 0, 0);
 			obj.transform.rotation = Quaternion.Euler (90, 0, 0);
 			mimiCameraOper.setTarget (obj.transform);
@@ -353,9 +357,9 @@ public partial class CameraCSharp : MonoBehaviour {
 					// Each stored XZ position is turned into polar form and rotated by angle. Acos
 					// gives only 0 to 180 degrees, so the sign of z restores the lower half-plane.
 					// For example, with (1,0) and angle 90, the length is 1 and the base angle is
-					// 0, giving (0,1).
+					// 0, giving (0,1). A point on the axis (length 0) takes base angle 0 and stays.
 					float length = Mathf.Sqrt(newX*newX + newZ*newZ);
-					float newangle = (float)(Mathf.Acos(newX / length) * 180.0f / 3.1415926f);
+					float newangle = (length == 0) ? 0 : (float)(Mathf.Acos(newX / length) * 180.0f / 3.1415926f);
 					newangle = newangle* ((newZ < 0) ? (-1) : 1);
 					float newangle2 = newangle + angle;
 					newX = (float)(length * Mathf.Cos(newangle2 * 3.1415926f / 180.0f));
@@ -929,7 +933,8 @@ public partial class CameraCSharp : MonoBehaviour {
 			drivingObject = index;
 			showingPlane = pws;
 			planeAudio = planeObjInfo.instanceObject.GetComponent<AeroplaneAudio>();
-			planeAudio.startSound();
+			if(planeAudio!=null)
+				planeAudio.startSound();
 			showingPlane.StartShowing ();
 
 			planeObjInfo.isPlaneDriving = true;

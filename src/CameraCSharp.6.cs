@@ -55,7 +55,8 @@ public partial class CameraCSharp : MonoBehaviour {
 				drivingObject = index;
 				drivingPlane = planecontrol;
 				planeAudio = driving.instanceObject.GetComponent<AeroplaneAudio>();
-				planeAudio.startSound();
+				if(planeAudio!=null)
+					planeAudio.startSound();
 
 				drivingPlane.StartDriving();
 				// All four axes are zeroed on entry so the plane does not move until the first
@@ -275,7 +276,8 @@ public partial class CameraCSharp : MonoBehaviour {
 			drivingObject = index;
 			drivingCar = carcontrol;
 			carAudio = oinfo.instanceObject.GetComponent<CarAudio>();
-			carAudio.m_StartedCar = true;
+			if (carAudio != null)
+				carAudio.m_StartedCar = true;
 			oinfo.isCarDriving = true;
 		}
 	}
@@ -725,13 +727,18 @@ public partial class CameraCSharp : MonoBehaviour {
 
         AssetBundle loadBundle = asynLoadRequest.assetBundle;
 		string assetName = info.objectName;
-        asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(assetName);
-        yield return asynLoadObjectRequest;
-        info.loadObject = asynLoadObjectRequest.asset as GameObject;
-        info.loadBundle = loadBundle;
-        // Unload(false) frees the bundle's compressed data but keeps the loaded GameObject alive,
-        // so info.loadObject stays usable while info.loadBundle points to an unloaded bundle.
-        loadBundle.Unload(false);
+        // A bundle file that cannot be read gives no bundle, and so no prefab.
+        if (loadBundle != null)
+        {
+            asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(assetName);
+            yield return asynLoadObjectRequest;
+            info.loadObject = asynLoadObjectRequest.asset as GameObject;
+            info.loadBundle = loadBundle;
+            // Unload(false) frees the bundle's compressed data but keeps the loaded GameObject
+            // alive, so info.loadObject stays usable while info.loadBundle points to an unloaded
+            // bundle.
+            loadBundle.Unload(false);
+        }
         asynLoadRequest = null;
         asynLoadObjectRequest = null;
         Resources.UnloadUnusedAssets();
@@ -772,11 +779,14 @@ public partial class CameraCSharp : MonoBehaviour {
         yield return asynLoadRequest;
 
         AssetBundle loadBundle = asynLoadRequest.assetBundle;
-        asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(info.objectName);
-        yield return asynLoadObjectRequest;
-        info.loadObject = asynLoadObjectRequest.asset as GameObject;
-        info.loadBundle = loadBundle;
-        loadBundle.Unload(false);
+        if (loadBundle != null)
+        {
+            asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(info.objectName);
+            yield return asynLoadObjectRequest;
+            info.loadObject = asynLoadObjectRequest.asset as GameObject;
+            info.loadBundle = loadBundle;
+            loadBundle.Unload(false);
+        }
         asynLoadRequest = null;
         asynLoadObjectRequest = null;
         Resources.UnloadUnusedAssets();
@@ -805,11 +815,14 @@ public partial class CameraCSharp : MonoBehaviour {
         yield return asynLoadRequest;
 
         AssetBundle loadBundle = asynLoadRequest.assetBundle;
-        asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(info.objectName);
-        yield return asynLoadObjectRequest;
-        info.loadObject = asynLoadObjectRequest.asset as GameObject;
-        info.loadBundle = loadBundle;
-        loadBundle.Unload(false);
+        if (loadBundle != null)
+        {
+            asynLoadObjectRequest = loadBundle.LoadAssetAsync<GameObject>(info.objectName);
+            yield return asynLoadObjectRequest;
+            info.loadObject = asynLoadObjectRequest.asset as GameObject;
+            info.loadBundle = loadBundle;
+            loadBundle.Unload(false);
+        }
         asynLoadRequest = null;
         asynLoadObjectRequest = null;
         Resources.UnloadUnusedAssets();

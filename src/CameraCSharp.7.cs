@@ -20,13 +20,17 @@ public partial class CameraCSharp : MonoBehaviour
         asynLoadRequest = AssetBundle.LoadFromFileAsync(bname);
         yield return asynLoadRequest;
         AssetBundle bc = asynLoadRequest.assetBundle;
-        asynLoadObjectRequest = bc.LoadAssetAsync<GameObject>(info.objectName);
-        yield return asynLoadObjectRequest;
-        info.loadObject = asynLoadObjectRequest.asset as GameObject;
-        info.loadBundle = bc;
-        // Unload(false) frees the bundle's own data but keeps the prefab already loaded, so
-        // info.loadObject stays usable.
-        bc.Unload(false);
+        // A bundle file that cannot be read gives no bundle, and so no prefab.
+        if (bc != null)
+        {
+            asynLoadObjectRequest = bc.LoadAssetAsync<GameObject>(info.objectName);
+            yield return asynLoadObjectRequest;
+            info.loadObject = asynLoadObjectRequest.asset as GameObject;
+            info.loadBundle = bc;
+            // Unload(false) frees the bundle's own data but keeps the prefab already loaded, so
+            // info.loadObject stays usable.
+            bc.Unload(false);
+        }
         asynLoadRequest = null;
         asynLoadObjectRequest = null;
         Resources.UnloadUnusedAssets();

@@ -69,6 +69,8 @@ public partial class CameraCSharp : MonoBehaviour
 	private GameObject arCameraIcon;
 	private GameObject minimapCamera;
 	private MiniMapCamera mimiCameraOper;
+	// The point over the origin that the mini-map looks down on, made once.
+	private GameObject miniMapOrigin;
 	private GameObject plane;
 
 	private Material[] materials;

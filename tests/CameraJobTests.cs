@@ -125,6 +125,19 @@ public class CameraJobTests
 			Assert.Equal("car,1,0,1.1547005,0,0,0,False,False", h.Last("setCurrentModel"));
 			Near(1, 0, 1.1547005f, Harness.Find("SportsCar").transform.position);
 			Assert.Single(h.Texts("setModelInfo"));
+
+			// a bundle version that is not on the device: the load ends, reported done, with no
+			// model; once the bundle is there, the same model loads
+			h.Send("dynamicLoadModel", "tank,9,0,0,2,0,60", 20);
+			Assert.Equal("1", h.Last("setLoadProgess"));
+			progress = h.Texts("setLoadProgess").Count;
+			PlayerLoop.Step(5);
+			Assert.Equal(progress, h.Texts("setLoadProgess").Count);
+			Assert.Null(Harness.Find("Tank"));
+			File.Copy(Path.Combine(h.data, "tank", "tank.assetbundle"), Path.Combine(h.data, "tank", "tank_9.assetbundle"));
+			h.Send("dynamicLoadModel", "tank,9,0,0,2,0,60", 20);
+			Assert.StartsWith("tank,", h.Last("setModelInfo"));
+			Assert.NotNull(Harness.Find("Tank"));
 		}
 	}
 
@@ -180,6 +193,13 @@ public class CameraJobTests
 				h.Texts("updateModelTransform"));
 			Near(0.537285f, 0, 1.1547005f, car.position);
 			Angles(0, 30, 0, car.eulerAngles);
+
+			// a nearer car, on its anchor, takes the focus and the gesture; the first is pinned
+			h.Load("car", "0,0.5,2,0,90");
+			h.Send("unfixedModel");
+			var objs = h.arCamera.GetComponent<CameraCSharp>().getObjList();
+			Assert.True(objs[0].isFixed);
+			Assert.False(objs[1].isFixed);
 
 			h.Send("fixedModel");
 			h.Send("changeObjectPos", "0.5,90");
@@ -294,7 +314,10 @@ public class CameraJobTests
 		using (var h = new Harness())
 		{
 			h.Load("car");
+			h.Send("unfixedModel");
 			h.Send("switchModel", "1,0");
+			// the gesture target went with the old slot: the empty slot has nothing to pin
+			Assert.DoesNotContain("Exception", Log(() => h.Send("fixedModel")));
 			Assert.Null(Harness.Find("SportsCar"));
 			Assert.Empty(h.Texts("upObject"));
 			Assert.Equal(Unfocused, h.Last("setFocusObject"));

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using GercStudio.USK.Scripts;
@@ -102,6 +103,14 @@ public class DrivingJobTests
 			Assert.True(user.enabled);
 			Assert.False(ai.enabled || shower.enabled);
 			Assert.Equal("False", State(audio, "soundOn"));
+
+			// a jet without engine sound flies all the same
+			string bundle = Path.Combine(h.data, "plane", "plane");
+			File.WriteAllText(bundle + "_2.assetbundle", File.ReadAllText(bundle + ".assetbundle").Replace(" AeroplaneAudio", ""));
+			h.Send("dynamicUnloadModel", "plane,0");
+			h.Send("dynamicLoadModel", "plane,2,0,0,2,0,60", 20);
+			h.Send("setPlaneDrivingObject", "0");
+			Assert.True(h.arCamera.GetComponent<CameraCSharp>().getObjList()[0].isPlaneDriving);
 		}
 	}
 

@@ -86,6 +86,26 @@ public class Harness : IDisposable
 	public static object Field(object script, string name) =>
 		script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(script);
 
+	/// <summary>What the engine logs (errors and exceptions go to standard error) while a runs.</summary>
+	public static string Log(Action a)
+	{
+		TextWriter old = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { a(); }
+		finally { Console.SetError(old); }
+		return log.ToString();
+	}
+
+	/// <summary>Runs a under a culture that writes a decimal comma, as some devices do.</summary>
+	public static void InCommaCulture(Action a)
+	{
+		CultureInfo old = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { a(); }
+		finally { CultureInfo.CurrentCulture = old; }
+	}
+
 	static string Root()
 	{
 		string dir = AppContext.BaseDirectory;

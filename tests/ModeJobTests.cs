@@ -399,6 +399,9 @@ public class ModeJobTests
 			h.Send("endFlyMode");
 			Assert.True(device.IsActive);
 			Assert.Equal(30, h.Texts("setSlamTransform").Count);
+			// a device whose locale writes a decimal comma still sends six numbers
+			InCommaCulture(() => PlayerLoop.Step(1));
+			Assert.Equal("2,1.5,3,0,0,0", h.Last("setSlamTransform"));
 
 			h.Send("stopSlam");
 			Assert.False(device.IsActive || terrain.IsActive);
@@ -412,6 +415,15 @@ public class ModeJobTests
 			Near(-2.5f, 1.5f, 1.5f, h.arCamera.transform.position);
 			Assert.Equal(transforms, h.Texts("setSlamTransform").Count);
 			Assert.Equal(rotations + 15, h.Texts("setSlamRotation").Count);
+
+			// a model stored on the turning axis stays where it is
+			h.Load("car", "0,0,2,0,90");
+			GameObject onAxis = Objects(h)[1];
+			h.Send("startSlam");
+			h.Send("stopSlam");
+			h.Send("endSlam", "0,0,0,0,0,90");
+			Near(0, 0, 0, onAxis.transform.position);
+			AssertText("car,1,0,0,0,0,-90,0", h.Last("updateModelTransform"));
 		}
 	}
 
@@ -435,6 +447,9 @@ public class ModeJobTests
 			PlayerLoop.Step(15);
 			Angles(10, 20, 30, GameObject.Find("Directional Light").transform.eulerAngles);
 			Angles(0, 0, 0, h.arCamera.transform.eulerAngles);
+			// the app writes a decimal point whatever the device's locale
+			InCommaCulture(() => GameObject.Find("Directional Light").SendMessage("setRotation", "10.5,20,30"));
+			Angles(10.5f, 20, 30, GameObject.Find("Directional Light").transform.eulerAngles);
 		}
 	}
 

@@ -333,7 +333,7 @@ public class RuleTests
 		using (var h = new Harness())
 		{
 			h.Load("car");
-			string log = Log(() => h.Send("openFPSCamera", "-1,1"));
+			string log = Harness.Log(() => h.Send("openFPSCamera", "-1,1"));
 			GameObject fps = GameObject.Find("FPS Camera");
 			Assert.False(fps.GetComponent<FPSCamera>().getStatus());
 			Assert.Null(fps.transform.parent);
@@ -398,14 +398,4 @@ public class RuleTests
 		(string[])typeof(CameraCSharp).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)
 			.Invoke(h.arCamera.GetComponent<CameraCSharp>(), new object[] { order });
 
-	/// <summary>What the engine logs (errors and exceptions go to standard error) while a runs.</summary>
-	static string Log(Action a)
-	{
-		TextWriter old = Console.Error;
-		var log = new StringWriter();
-		Console.SetError(log);
-		try { a(); }
-		finally { Console.SetError(old); }
-		return log.ToString();
-	}
 }
