@@ -39,6 +39,7 @@ public class AnimalGroupMode : MonoBehaviour
 
     private int[] targetsindex; // target i -1
     private Transform[] targets; // targets[i] is target for animal i  : simulator
+    private Transform[] targetpoints; // the point behind its leader that animal i walks to
     private float[] targetoffset; // the offset small than 0.5
 
     // head control 
@@ -196,6 +197,7 @@ public class AnimalGroupMode : MonoBehaviour
         follows = new int[tnum];
         targetoffset = new float[tnum];
         targets = new Transform[tnum];
+        targetpoints = new Transform[tnum];
         targetsindex = new int[tnum];
 
         int initobjs = objinfos.Count;
@@ -279,11 +281,11 @@ public class AnimalGroupMode : MonoBehaviour
                 int index = -1;
                 ObjectInfo[] objs = objinfos.ToArray();
 
-                // check whether this object has been create ? 
-                if (inscene==false && hr[gmname[j]] == null)
+                // check whether this object has been create ? An object of the name that is not
+                // in the scene yet (the lookup gives -1) is created below.
+                if (inscene==false && hr[gmname[j]] == null
+                    && (index = findObjIndex(gmname[j], initobjs)) != -1)
                 {
-                    
-                    index = findObjIndex(gmname[j], initobjs);
                     scene.changeObjTranform(index, cobjt);
                     hr.Add(gmname[j], "exist");
                     // active the rider
@@ -410,7 +412,8 @@ public bool getAuto()
             if (mou.modelType.Equals("animal") || mou.animaldriving || mou.animalridedriving)
             {
 
-                if (mou.animaldriving)
+                // A plain animal model has its controllers on the root, as a driven one does.
+                if (mou.animaldriving || !mou.animalridedriving)
                 {
                     wp = ou.instanceObject.GetComponent<AnimalAIControl>();
                     wup = ou.instanceObject.GetComponent<AnimalUserControl>();
@@ -973,10 +976,21 @@ public bool getAuto()
                 index = -1;
                 i++;
             }
+            GameObject.Destroy(tany.gameObject);
 
         }
 
         return index;
+    }
+
+    /// <summary>
+    /// The point that member i's AI walks to behind its leader: made on first use, then moved.
+    /// </summary>
+    private Transform getTargetPoint(int i)
+    {
+        if (targetpoints[i] == null)
+            targetpoints[i] = new GameObject().transform;
+        return targetpoints[i];
     }
 
     /// <summary>
@@ -1066,6 +1080,10 @@ public bool getAuto()
                               poHumanControls[0].SetTarget(frp);
                             targets[0] = frp;
                         }
+                        else
+                        {
+                            GameObject.Destroy(frp.gameObject);
+                        }
 
                     }
                 }
@@ -1128,7 +1146,7 @@ public bool getAuto()
                             targetoffset[i] = UnityEngine.Random.value * 4 - 2;
 
                             // the target position may changed
-                            Transform tft = new GameObject().transform;
+                            Transform tft = getTargetPoint(i);
                             tft.position = targets[i].position;
                             tft.rotation = targets[i].rotation;
                             // The forward shift is the same offset times a random factor between
@@ -1216,7 +1234,7 @@ public bool getAuto()
                             }
                             else
                             {
-                                Transform tft = new GameObject().transform;
+                                Transform tft = getTargetPoint(i);
                                 tft.position = targets[i].position;
                                 tft.rotation = targets[i].rotation;
                                 tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f); ;
@@ -1229,7 +1247,7 @@ public bool getAuto()
                     else
                     {
                         // the target position may changed
-                        Transform tft = new GameObject().transform;
+                        Transform tft = getTargetPoint(i);
                         tft.position = targets[i].position;
                         tft.rotation = targets[i].rotation;
                         tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f); ;

@@ -247,10 +247,11 @@ public class ArrayListMode
 
 			ObjectInfo[] objinfolist = objinfos.ToArray();
 			//如果不是场景中布置，需要在外部创建相应对象
-			if (!inscene && objCreated[amname[i]] == null)
+			// The lookup gives -1 when no earlier, non-multi-plane object has this model name; the
+			// member is then created below.
+			if (!inscene && objCreated[amname[i]] == null
+				&& (objindex = this.findObjIndex(amname[i], initObjNum)) != -1)
 			{
-				// Returns -1 when no earlier, non-multi-plane object has this model name.
-				objindex = this.findObjIndex(amname[i], initObjNum);
 				scene.changeObjTranform(objindex,newtransform);
 				objCreated.Add(amname[i],"exist");
 				//如果是骑人对象，就需要获取人的控制器对象了
@@ -296,17 +297,19 @@ public class ArrayListMode
 			{
 				objindex = scene.createModelWithTransform(amname[i],newtransform);
 
-				if(inscene)
+				// In scene, or when no object of the first name was there to reuse.
+				if(inscene || objCreated[amname[i]] == null)
 				{
 					if (i == 0)
 						firstOne = objindex;
 				}
 			}
+			GameObject.Destroy(newtransform.gameObject);
 			// Refreshed because creating a model adds to the object list after the copy above was
 			// taken.
 			objinfolist = objinfos.ToArray();
-			// When no object was found, the slot stays null and is read again in start, stop and
-			// update.
+			// When no object could be created (the model is not loaded), the slot stays null and is
+			// read again in start, stop and update.
 			if (objindex != -1)
 			{
 				aobjs[aobjloca] = objinfolist[objindex];
@@ -556,6 +559,7 @@ public class ArrayListMode
                 humanAI = null;
             }
         }
+		GameObject.Destroy(cameraPoint.gameObject);
 	}
 	
 	/// <summary>

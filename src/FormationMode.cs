@@ -405,9 +405,9 @@ public class FormationMode
                  int objn = -1;
                  ObjectInfo[] objs = objinfos.ToArray();
                  // When not in scene mode, the first object of each name reuses the model already
-                 // in the scene by moving it. Every further object of that name is a new instance.
-                 if (! inscene && hashtable[amname[i]] == null) {
-                     objn = findObjIndex(amname[i], initobjNum);
+                 // in the scene by moving it, if there is one. Every other object is a new instance.
+                 if (! inscene && hashtable[amname[i]] == null
+                     && (objn = findObjIndex(amname[i], initobjNum)) != -1) {
                      scene.changeObjTranform(objn, tmpl);
                      hashtable.Add(amname[i], "exist");
                      //for horse carriage 
@@ -446,6 +446,7 @@ public class FormationMode
                  else {
                      objn = scene.createModelWithTransform(amname[i], tmpl);
                  }
+                 GameObject.Destroy(tmpl.gameObject);
                  // The array is copied again because createModelWithTransform may have added to
                  // objinfos since the earlier copy.
                  objs = objinfos.ToArray();
@@ -881,11 +882,14 @@ public class FormationMode
 
             }
             // Leaving auto mode is reported to the scene through the index stored when the object
-            // was placed.
+            // was placed. The line's start point and the object's target go with the formation.
+            GameObject.Destroy(wayps[i].getWaypoint(0).gameObject);
             wayps[i].ClearWaypoint();
+            GameObject.Destroy(targets[i].gameObject);
             obj.automode = false;
             scene.updateModelStatus(obj,fobjsindex[i]);
         }
+        GameObject.Destroy(cameraPoint.gameObject);
 
     }
 

@@ -30,6 +30,9 @@ public class FormationWaypoint
     /// <param name="stp">航路步长</param>
     public void setWaypoints(Transform s, int ld, int stp)
     {
+        // The points of an earlier route (all but the caller's point 0) go first.
+        for (int n = 1; wayDatas != null && n < wayDatas.Length; n++)
+            GameObject.Destroy(wayDatas[n].gameObject);
         startWayPoint = s;
         lineDistance = ld;
         step = stp;
@@ -84,7 +87,7 @@ public class FormationWaypoint
             return numPoints-1;
 
         int i = 0;
-        // Length is filled on the first in-range lookup and kept from then on.
+        // Length is filled on the first in-range lookup and kept until the route is rebuilt.
         if (Length == 0)
         {
             Length = distances[distances.Length - 1];
@@ -120,6 +123,8 @@ public class FormationWaypoint
     /// </summary>
     private void CachePositionsAndDistances()
     {
+        // A new route has a new length, taken again on the next lookup.
+        Length = 0;
         // transfer the position of each point and distances between points to arrays for
         // speed of lookup at runtime
         points = new Vector3[wayDatas.Length];
@@ -147,6 +152,8 @@ public class FormationWaypoint
 
     public void ClearWaypoint()
     {
+        for (int n = 1; wayDatas != null && n < wayDatas.Length; n++)
+            GameObject.Destroy(wayDatas[n].gameObject);
         startWayPoint = null;
         wayDatas = null;
         initPoint = null;

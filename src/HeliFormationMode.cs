@@ -354,10 +354,10 @@ public class HeliFormationMode
                 int sel = -1;
                 ObjectInfo[] objs = objinfos.ToArray();
                 // Outside a prepared scene, the first aircraft of each model name reuses the
-                // existing scene object. Every further one is newly created.
-                if (!inscene && existObj[amname[i]] == null)
+                // existing scene object, if there is one. Every other one is newly created.
+                if (!inscene && existObj[amname[i]] == null
+                    && (sel = findObjIndex(amname[i], initObjNum)) != -1)
                 {
-                    sel=findObjIndex(amname[i],initObjNum);
                     scene.changeObjTranform(sel, t1);
 
                     existObj.Add(amname[i], "exist");
@@ -383,6 +383,7 @@ public class HeliFormationMode
                 objindex++;
             }
         }
+        GameObject.Destroy(dir.gameObject);
     }
 
     void setStartTarget()
@@ -414,7 +415,8 @@ public class HeliFormationMode
             }
 
             progressDistances[i] = 0.0f;
-            lastPositions[i] = new Vector3(0.0f, 0.0f, 0.0f);
+            // The first speed is then measured from where the aircraft stands.
+            lastPositions[i] = fobjs[i].instanceObject.transform.position;
             fobjspeeds[i] = 0.0f;
             progressNums[i] = 0;
             p2pprogressNums[i] = 0;
@@ -458,9 +460,13 @@ public class HeliFormationMode
                 uc.enabled = true;
             }
             wayps[i].ClearWaypoint();
+            // The aircraft's target and start pad go with the formation.
+            GameObject.Destroy(targets[i].gameObject);
+            GameObject.Destroy(sepoints[i].gameObject);
             oi.automode = false;
             scene.updateModelStatus(oi, fobjsindex[i]);
         }
+        GameObject.Destroy(cameraPoint.gameObject);
     }
 
     private bool isArrayLine(int t, int progressNum)
@@ -510,8 +516,8 @@ public class HeliFormationMode
     //获取前一列中各点运动的最小比例
     private float getLastPreArray(int t)
     {
-        // 20 comes back unchanged when the group in front has no members.
-        float min = 20.0f;
+        // The least progress in the group in front, however far along the route it is.
+        float min = float.MaxValue;
         int an = getArrayNum(t);
         an = an - 1;
         if (an < 0)

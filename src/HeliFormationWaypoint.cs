@@ -73,14 +73,26 @@ public class HeliFormationWaypoint{
     RelocateWaypoint();
   }
   /// <summary>
-  /// After this, RelocateWaypoint and every route query fail on the null fields.
+  /// Destroys the template and loop points. After this, RelocateWaypoint and every route query
+  /// fail on the null fields.
   /// </summary>
   public void ClearWaypoint(){
+    destroyPoints(this.oriWaypoints);
+    destroyPoints(this.relocWaypoints);
     this.cameraPoint = null;
     this.oriWaypoints = null;
     this.relocWaypoints = null;
     this.points = null;
     this.distances = null;
+  }
+
+  /// <summary>
+  /// Destroys the scene objects of the given points; null is skipped.
+  /// </summary>
+  private static void destroyPoints(Transform[] waypoints){
+    if (waypoints != null)
+      foreach (Transform t in waypoints)
+        Object.Destroy(t.gameObject);
   }
 
 
@@ -168,7 +180,8 @@ public class HeliFormationWaypoint{
    private void CachePositionsAndDistances() {
 
 		// One extra slot repeats waypoint 0 so the last segment closes the loop. The final
-		// distances entry is then the full loop length.
+		// distances entry is then the full loop length, which Length takes again on the next query.
+		this.Length = 0;
 		this.points = new Vector3[relocWaypoints.Length + 1];
 		this.distances = new float[relocWaypoints.Length + 1];
 
@@ -202,6 +215,8 @@ public class HeliFormationWaypoint{
     // waypointHeight.
     this.startPoint = taget_position + 1f*refPoint.forward*this.straightWids - refPoint.right*this.frontLens;
 
+    // The points of an earlier loop are replaced.
+    destroyPoints(this.relocWaypoints);
     this.relocWaypoints = new Transform[wayPointNum];
 
     for(int i = 0; i < wayPointNum;i++){
@@ -225,6 +240,7 @@ public class HeliFormationWaypoint{
       
       this.relocWaypoints[i].position = rel;
     }
+    Object.Destroy(refPoint.gameObject);
     // Caching runs first. numPoints is then 19 while points holds 20.
     CachePositionsAndDistances();
     this.numPoints = this.relocWaypoints.Length;
@@ -234,7 +250,7 @@ public class HeliFormationWaypoint{
   public Vector3 GetRoutePosition(float dist){
     int point = 0;
 
-    // Taken from the last cumulative distance on first use and reused afterwards.
+    // Taken from the last cumulative distance on first use and reused until the loop is rebuilt.
     if (Length == 0)
     {
         Length = this.distances[this.distances.Length - 1];

@@ -359,10 +359,11 @@ public class PlaneFormationMode : MonoBehaviour
                 startPoint.rotation = Quaternion.Euler(0, heading + 90, 0);
                 int objIndex = -1;
                 // Outside inscene mode, the first plane of each model reuses an existing scene
-                // object of that model. usedModels makes every later one a new instance.
-                if (!inscene && usedModels[amname[i]] == null)
+                // object of that model, if there is one. usedModels makes every later one a new
+                // instance.
+                if (!inscene && usedModels[amname[i]] == null
+                    && (objIndex = findObjIndex(amname[i], initObjNum)) != -1)
                 {
-                    objIndex = findObjIndex(amname[i], initObjNum);
                     scene.changeObjTranform(objIndex, startPoint);
                     usedModels.Add(amname[i], "exist");
                 }
@@ -384,6 +385,7 @@ public class PlaneFormationMode : MonoBehaviour
                 seqo++;
             }
         }
+        GameObject.Destroy(headTransform.gameObject);
     }
 
     //params fetch from past arrangement
@@ -428,7 +430,7 @@ public class PlaneFormationMode : MonoBehaviour
 
     private float getLastPreArray(int t)
     {
-        float ret = 20;
+        float ret = float.MaxValue;
         int arrayNum = getArrayNum(t) - 1;
         if (arrayNum < 0)
             arrayNum = 0;
@@ -442,7 +444,7 @@ public class PlaneFormationMode : MonoBehaviour
         right = left + cnum[arrayNum] - 1;
         for (int i = left; i <= right; i++)
         {
-            // Starts from 20, so the result is the row's lowest progress, capped at 20.
+            // The result is the row's lowest progress, however far along the route it is.
             if (ret >= this.progressPercents[i])
                 ret = this.progressPercents[i];
         }
@@ -473,8 +475,8 @@ public class PlaneFormationMode : MonoBehaviour
 
     private float getLastInArray(int an)
     {
-        // Lowest progress in the row, capped at 20 by the starting value.
-        float ret = 20;
+        // Lowest progress in the row, however far along the route it is.
+        float ret = float.MaxValue;
         if (an < 0)
             an = 0;
         int left = 0;
@@ -772,7 +774,8 @@ public class PlaneFormationMode : MonoBehaviour
             this.progressDistances[i] = 0;
             this.progressPercents[i] = 0;
             this.mlandings[i] = false;
-            this.lastPositions[i] = new Vector3();
+            // The first speed is then measured from where the plane stands.
+            this.lastPositions[i] = fobjs[i].instanceObject.transform.position;
             this.fobjspeeds[i] = 0;
             this.progressNums[i] = 0;
             this.p2pprogressNums[i] = 0;

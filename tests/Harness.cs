@@ -55,6 +55,10 @@ public class Harness : IDisposable
 	/// <summary>The scene's model instances (the clones of loaded prefabs), by prefab name.</summary>
 	public static GameObject Find(string name) => GameObject.Find(name + "(Clone)");
 
+	/// <summary>How many objects the scene holds, helpers that nothing names included.</summary>
+	public static int SceneCount() =>
+		((GameObject[])typeof(PlayerLoop).GetMethod("SceneObjects", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null)).Length;
+
 	/// <summary>Asserts v is (x, y, z) to within 1e-4.</summary>
 	public static void Near(float x, float y, float z, Vector3 v) =>
 		Assert.True(Math.Abs(v.x - x) < 1e-4 && Math.Abs(v.y - y) < 1e-4 && Math.Abs(v.z - z) < 1e-4,

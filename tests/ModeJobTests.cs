@@ -72,6 +72,7 @@ public class ModeJobTests
 		{
 			h.Send("dynamicLoadSceneSet", "Tower,Helicopters around a building,tower,0,Local", 30);
 			Assert.Equal("1,helicopter;3", h.Last("startHeliFormationModeFromUnity"));
+			int before = SceneCount();
 			h.Send("setHeliFormationModeInScene", "1,helicopter;3", 0);
 			GameObject[] helis = Objects(h).Skip(1).ToArray();
 			// Laid out from the set's camera location (0,1.5,0) and plane height 0. The helicopter
@@ -102,6 +103,15 @@ public class ModeJobTests
 			Assert.Equal(new[] { "helicopter,1,False", "helicopter,2,False", "helicopter,3,False" }, h.Texts("updateModelStatus").Skip(3));
 			Assert.All(helis, x => Assert.False(x.GetComponent<HelicopterAIController>().enabled));
 			Assert.All(helis, x => Assert.True(x.GetComponent<HelicopterUserControl>().enabled));
+			// the routes, targets and pads go with the formation: the helicopters (6 objects
+			// each) are all that it leaves
+			Assert.Equal(before + 3 * 6, SceneCount());
+
+			// outside a prepared scene, with no helicopter in the slot, they are made anew
+			h.Send("switchModel", "1,0");
+			h.Send("setHeliFormationMode", "1,helicopter;2", 0);
+			Assert.Equal(2, Objects(h).Length);
+			Assert.All(Objects(h), x => Assert.True(x.GetComponent<HelicopterAIController>().enabled));
 		}
 	}
 
@@ -142,6 +152,16 @@ public class ModeJobTests
 			Assert.Equal(new[] { "plane,0,False", "plane,1,False", "plane,2,False" }, h.Texts("updateModelStatus").Skip(3));
 			Assert.All(jets, j => Assert.False(j.GetComponent<AeroplaneAiControl>().enabled));
 			Assert.All(jets, j => Assert.True(j.GetComponent<AeroplaneUserControl4Axis>().enabled));
+
+			// Three rows of one, made anew in an empty slot. After 3810 frames the first row is
+			// 20.14 along its loop and the second 0.11 behind it: neither too close (0.1) nor
+			// lagging (0.25), so the second keeps full power.
+			h.Send("switchModel", "1,0");
+			h.Send("setPlaneFormationMode", "3,plane;1;plane;1;plane;1", 0);
+			jets = Objects(h);
+			Assert.Equal(3, jets.Length);
+			PlayerLoop.Step(3810);
+			Assert.Equal(1f, jets[1].GetComponent<AeroplaneController>().enginePowerRatio);
 		}
 	}
 
@@ -185,6 +205,18 @@ public class ModeJobTests
 			tank.transform.position = new Vector3(-20, 0, 8);
 			PlayerLoop.Step(10);
 			Assert.Equal(stopped, car.transform.position);
+
+			// a slot with a tank and no car: the row is made of new cars, and its end hands the
+			// second back to the user
+			h.Send("switchModel", "1,0");
+			h.Load("tank");
+			h.Send("setArrayListMode", "2,car;car", 0);
+			GameObject[] row = Objects(h).Skip(1).ToArray();
+			Near(2.25f, 0, 8, row[0].transform.position);
+			Near(10.75f, 0, 8, row[1].transform.position);
+			h.Send("delArrayListMode", "", 0);
+			Assert.False(row[1].GetComponent<CarAIControl>().enabled);
+			Assert.True(row[1].GetComponent<CarUserControl>().enabled);
 		}
 	}
 
@@ -211,8 +243,12 @@ public class ModeJobTests
 			Assert.All(herd, x => Assert.False(x.GetComponent<AnimalUserControl>().enabled));
 
 			// the head runs off toward the others, who see it moving and follow, keeping within
-			// their 20 m sighting range of it
-			PlayerLoop.Step(600);
+			// their 20 m sighting range of it; a follower's point behind its leader is moved, not
+			// made anew each frame
+			PlayerLoop.Step(500);
+			int objects = SceneCount();
+			PlayerLoop.Step(100);
+			Assert.InRange(SceneCount() - objects, 0, 3);
 			Vector3 head = herd[0].transform.position;
 			Assert.True((head - new Vector3(0, 0, 2)).magnitude > 20, head.ToString());
 			foreach (GameObject horse in herd.Skip(1))
@@ -228,6 +264,18 @@ public class ModeJobTests
 			Vector3[] stopped = herd.Select(x => x.transform.position).ToArray();
 			PlayerLoop.Step(10);
 			Assert.Equal(stopped, herd.Select(x => x.transform.position));
+
+			// a plain animal model, with no riding flags, runs in a group too
+			string pony = Path.Combine(h.data, "pony");
+			Directory.CreateDirectory(pony);
+			File.WriteAllText(Path.Combine(pony, "pony.xml"), File.ReadAllText(Path.Combine(h.data, "horse", "horse.xml"))
+				.Replace("horse", "pony").Replace(" animaldriving=\"true\" aianimaldriving=\"true\"", ""));
+			File.Copy(Path.Combine(h.data, "horse", "horse.assetbundle"), Path.Combine(pony, "pony.assetbundle"));
+			h.Load("pony");
+			h.Send("setAnimalGroupMode", "2;1;true,pony", 0);
+			GameObject[] ponies = Objects(h).Skip(4).ToArray();
+			Assert.Equal(2, ponies.Length);
+			Assert.All(ponies, x => Assert.False(x.GetComponent<AnimalUserControl>().enabled));
 		}
 	}
 
