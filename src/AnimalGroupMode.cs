@@ -275,7 +275,7 @@ public class AnimalGroupMode : MonoBehaviour
            
                     cobjt.localScale = new Vector3(wm.scale * tmpscale, wm.scale * tmpscale, wm.scale * tmpscale);
 
-                };
+                }
 
                 // generate corresponding objects
                 int index = -1;
@@ -286,7 +286,7 @@ public class AnimalGroupMode : MonoBehaviour
                 if (inscene==false && hr[gmname[j]] == null
                     && (index = findObjIndex(gmname[j], initobjs)) != -1)
                 {
-                    scene.changeObjTranform(index, cobjt);
+                    scene.changeObjTransform(index, cobjt);
                     hr.Add(gmname[j], "exist");
                     // active the rider
                     if (wm.animalridedriving)
@@ -396,7 +396,7 @@ public bool getAuto()
     /// Member 0 keeps user control unless the group is automatic; every follower and an automatic
     /// head switch to AI control. The follow state is reset for all members.
     /// </summary>
-    private void setStartContrller()
+    private void setStartController()
     {
         AnimalAIControl wp = null;
         AnimalUserControl wup = null;
@@ -507,7 +507,7 @@ public bool getAuto()
 
     public void start()
     {
-        setStartContrller();
+        setStartController();
         hdiccount = 0.0f;
         hvelcount = 0.0f;
         status = true;
@@ -606,17 +606,15 @@ public bool getAuto()
     }
 
     // check the target for animal, just a single one
-    private int singleRatarForTarget(int index, List<int> group)
+    private int singleRadarForTarget(int index, List<int> group)
     {
         Transform u = gobjtrans[index];
 
-        float mindis = 0.0f;
+        float maxdis = 0.0f;
         int bestindex = -1;
 
         foreach (int k in group.ToArray())
         {
-            ObjectInfo wfo = gobjs[k];
-            ModelInfo wmf = (ModelInfo)models[wfo.modelName];
             Transform ufo = gobjtrans[k];
 
             {
@@ -624,10 +622,10 @@ public bool getAuto()
                 {
                     float dis = (ufo.position - u.position).magnitude;
 
-                    if (dis > mindis)
+                    if (dis > maxdis)
                     {
                         bestindex = k;
-                        mindis = dis;
+                        maxdis = dis;
                     }
                 }
             }
@@ -638,7 +636,7 @@ public bool getAuto()
     }
 
     // check whether it need to  follow,just a single one
-    private List<int> singleRatar(int index)
+    private List<int> singleRadar(int index)
     {
         List<int> group = new List<int>();
 
@@ -654,7 +652,6 @@ public bool getAuto()
             }
 
             ObjectInfo wo = gobjs[j];
-            ModelInfo wm = (ModelInfo)models[wo.modelName];
             Transform tj = gobjtrans[j];
 
             if (wo.multiPlane)
@@ -726,7 +723,7 @@ public bool getAuto()
     }
 
     // check the target for animal, just a single one
-    private int singleRatarForHead()
+    private int singleRadarForHead()
     {
 
         float mindis = 1000.0f;
@@ -737,7 +734,6 @@ public bool getAuto()
         for (int k = 1; k < tnum; k++)
         {
             ObjectInfo wfo = gobjs[k];
-            ModelInfo wmf = (ModelInfo)models[wfo.modelName];
             Transform ufo = gobjtrans[k];
 
             if (!wfo.multiPlane)
@@ -776,7 +772,7 @@ public bool getAuto()
             wupr = userpoHumanControls[0];
 
         // head min distance
-        int index = singleRatarForHead();
+        int index = singleRadarForHead();
 
         // turn 
         if (type.Equals("animal"))
@@ -949,8 +945,8 @@ public bool getAuto()
         }
 
         // only if more than 15% free or > 0
-        float rsate = (float)c / (float)tnum;
-        if (c > 0 && rsate > 0.15f)
+        float freeRate = (float)c / (float)tnum;
+        if (c > 0 && freeRate > 0.15f)
         {
             // select one from frees
             int no;
@@ -1116,22 +1112,22 @@ public bool getAuto()
             {
                 // get all the animals in the range
                 // all animal in group is prepared to flee
-                List<int> group = singleRatar(i);
+                List<int> group = singleRadar(i);
 
                 // and all animal directions are heading to the  same target
                 if (group.Count > 0)
                 {
-                    Vector3 midpsosition = getMidPosition(group);
+                    Vector3 midPosition = getMidPosition(group);
                     Vector3 unidir = getUniDirection(group);
 
                     Vector3 anxy = gobjtrans[i].position;
 
                     // If the group lies ahead in its own direction of travel, this member joins it
                     // by following one of its members.
-                    if (Vector3.Angle(unidir, midpsosition - anxy) < 90)
+                    if (Vector3.Angle(unidir, midPosition - anxy) < 90)
                     {
                         // located Target point for one of group
-                        int target = singleRatarForTarget(i, group);
+                        int target = singleRadarForTarget(i, group);
                         if (target >= 0)
                         {
                             Debug.Log(i + " animal set target " + target + " animal");
@@ -1151,7 +1147,7 @@ public bool getAuto()
                             tft.rotation = targets[i].rotation;
                             // The forward shift is the same offset times a random factor between
                             // -0.4 and 0.1, so followers mostly fall slightly behind.
-                            tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f); ;
+                            tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f);
 
                             if (type.Equals("animal"))
                               poAnimalControls[i].startAnimalAI(tft);
@@ -1160,7 +1156,7 @@ public bool getAuto()
 
                         }
                     }
-                    else if (Vector3.Angle(unidir, anxy -midpsosition) < 90)
+                    else if (Vector3.Angle(unidir, anxy -midPosition) < 90)
                     {
                         // back to left or right of mid -4 ,4
                         Transform frp = new GameObject().transform;
@@ -1218,11 +1214,10 @@ public bool getAuto()
 
                             // A human whose chain of leaders reaches the head keeps following with
                             // a fresh offset point instead of stopping.
-                            bool wa = false;
-                            wa = isFollowHead(i);
+                            bool followsHead = isFollowHead(i);
 
-                            Debug.Log(i + " model isFollowHead " + wa);
-                            if (!wa)
+                            Debug.Log(i + " model isFollowHead " + followsHead);
+                            if (!followsHead)
                             {
                                 poHumanControls[i].DelTarget();
 
@@ -1237,7 +1232,7 @@ public bool getAuto()
                                 Transform tft = getTargetPoint(i);
                                 tft.position = targets[i].position;
                                 tft.rotation = targets[i].rotation;
-                                tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f); ;
+                                tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f);
 
                                 poHumanControls[i].SetTarget(tft);
                             }
@@ -1250,7 +1245,7 @@ public bool getAuto()
                         Transform tft = getTargetPoint(i);
                         tft.position = targets[i].position;
                         tft.rotation = targets[i].rotation;
-                        tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f); ;
+                        tft.position = tft.position + tft.right * targetoffset[i] + tft.forward * targetoffset[i] * (UnityEngine.Random.value / 2 - 0.4f);
 
                         if (type.Equals("animal"))
                            poAnimalControls[i].startAnimalAI(tft);

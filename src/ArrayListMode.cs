@@ -36,7 +36,7 @@ public class ArrayListMode
 
     public int firstOne = 0;  //记录首位显示的物体是哪个。
 
-	private bool multipane = false;
+	private bool multiPlane = false;
     
     /// <summary>
     /// Uses the scene camera as the view point and takes the ground height from the scene.
@@ -44,7 +44,7 @@ public class ArrayListMode
     public ArrayListMode(string order, CameraCSharp s, bool inscene)
 	{
 		this.inscene = inscene;
-		multipane = false;
+		multiPlane = false;
 		this.order = order;
 		scene = s;
 		//设置一个虚拟相机位置
@@ -73,7 +73,7 @@ public class ArrayListMode
 	public ArrayListMode(string order, CameraCSharp s, Transform clocation, float planeheight, bool inscene)
 	{
 		this.inscene = inscene;
-		multipane = true;
+		multiPlane = true;
 		this.order = order;
 		scene = s;
 		//设置一个虚拟相机位置
@@ -118,10 +118,10 @@ public class ArrayListMode
 		for(int i = 1; i < aobjsindex.Length; i++)
 			oindex = oindex + "," + aobjsindex[i];
 		Debug.Log("obj index is " + oindex);
-		string ompath = aobjs[0].modelName;
+		string omname = aobjs[0].modelName;
 		for(int i = 1; i < aobjs.Length; i++)
-			ompath = ompath + "," + aobjs[i].modelName;
-		Debug.Log("obj model name is " + ompath);
+			omname = omname + "," + aobjs[i].modelName;
+		Debug.Log("obj model name is " + omname);
 	}
     //根据order，给予队列的数量和每个物体的名称
     private void getOrder()
@@ -252,7 +252,7 @@ public class ArrayListMode
 			if (!inscene && objCreated[amname[i]] == null
 				&& (objindex = this.findObjIndex(amname[i], initObjNum)) != -1)
 			{
-				scene.changeObjTranform(objindex,newtransform);
+				scene.changeObjTransform(objindex,newtransform);
 				objCreated.Add(amname[i],"exist");
 				//如果是骑人对象，就需要获取人的控制器对象了
 				if (model.animalridedriving)
@@ -420,11 +420,11 @@ public class ArrayListMode
                     {
                         foreach (Component animalAIc in animalAIcs)
                         {
-                            MalbersAnimations.AnimalAIControl auc = (MalbersAnimations.AnimalAIControl)animalAIc;
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)animalAIc;
                             
-                            if (auc.gameObject.name.Contains("Horse 2 Carriage Right"))
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right"))
                             {
-                                animalAI = auc;
+                                animalAI = ac;
                                 break;
                             }
                         }
@@ -531,11 +531,11 @@ public class ArrayListMode
                     {
                         foreach (Component animalAIc in animalAIcs)
                         {
-                            MalbersAnimations.AnimalAIControl auc = (MalbersAnimations.AnimalAIControl)animalAIc;
+                            MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)animalAIc;
                             
-                            if (auc.gameObject.name.Contains("Horse 2 Carriage Right"))
+                            if (ac.gameObject.name.Contains("Horse 2 Carriage Right"))
                             {
-                                animalAI = auc;
+                                animalAI = ac;
                                 break;
                             }
                         }

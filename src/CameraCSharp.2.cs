@@ -462,11 +462,11 @@ public partial class CameraCSharp : MonoBehaviour {
 		float posx;
 		float posy;
 		float posz;
-		float tposx;
-		float tposz;
-		float tposr;
-		float anglex = float.Parse (inputs [2]);
-		float angley = float.Parse (inputs [3]);
+		float rotatx;
+		float rotatz;
+		float rotaty;
+		float basex = float.Parse (inputs [2]);
+		float basez = float.Parse (inputs [3]);
 		float distance = float.Parse (inputs [4]);
 		float orientx = float.Parse (inputs [5]);
 		float incline = float.Parse (inputs [6]);
@@ -475,23 +475,23 @@ public partial class CameraCSharp : MonoBehaviour {
 		// multi-plane, so later models use the regular placement with curPlaneY added. Its height
 		// is not offset by curPlaneY, since that is still the single-plane value.
 		if (!sceneInfos [curScene].multiPlane && info.multiPlane) {
-			posx = anglex + info.positionx;
+			posx = basex + info.positionx;
 			posy = info.positiony;
-			posz = angley + info.positionz;
-			tposx = info.rotationx;
-			tposr = info.rotationy + orientx;
-			tposz = info.rotationz;
+			posz = basez + info.positionz;
+			rotatx = info.rotationx;
+			rotaty = info.rotationy + orientx;
+			rotatz = info.rotationz;
 		
 			ObjectInfo tInfo = new ObjectInfo(name);
-			tInfo.instanceObject = (GameObject)Instantiate(info.loadObject, new Vector3(posx, posy, posz),
-			                                               Quaternion.Euler(tposx, tposr, tposz));
+			tInfo.instanceObject = Instantiate(info.loadObject, new Vector3(posx, posy, posz),
+			                                               Quaternion.Euler(rotatx, rotaty, rotatz));
 			tInfo.instanceObject.transform.localScale = new Vector3(info.scale, info.scale, info.scale);
 			tInfo.positionx = posx;
 			tInfo.positiony = posy;
 			tInfo.positionz = posz;
-			tInfo.rotationx = tposx;
-			tInfo.rotationy = tposr;
-			tInfo.rotationz = tposz;
+			tInfo.rotationx = rotatx;
+			tInfo.rotationy = rotaty;
+			tInfo.rotationz = rotatz;
 			tInfo.scale = info.scale;
 			tInfo.multiPlane = true;
 			tInfo.currentColor = 0;
@@ -509,7 +509,7 @@ public partial class CameraCSharp : MonoBehaviour {
 			// to the scene.
 			sceneInfos [curScene].curPlaneY = info.positiony + float.Parse (info.planeInfos [info.initPlane].planeHeight);
 			sceneInfos [curScene].curPlaneIndex = info.initPlane;
-			string[] xz = caculatexz(info.initPlane);
+			string[] xz = calculatexz(info.initPlane);
 			setCurrentSceneInfoWithMultiPlane (sceneInfos [curScene], 
 				                               info.planeInfos [info.initPlane].hint, xz [0], xz [1]);
 		} else {
@@ -531,32 +531,32 @@ public partial class CameraCSharp : MonoBehaviour {
 				
 				// Orientation 0 places the model along +z and 90 along +x, because sin drives x
 				// and cos drives z. For example, orientx 90 with tdist 2 adds (2, 0, 0).
-				posx = anglex + tdist * Mathf.Sin (orientx / 180.0f * Mathf.PI);
+				posx = basex + tdist * Mathf.Sin (orientx / 180.0f * Mathf.PI);
 				posy = info.positiony + sceneInfos [curScene].curPlaneY;
-				posz = angley + tdist * Mathf.Cos (orientx / 180.0f * Mathf.PI);
-				tposx = info.rotationx;
-				tposr = info.rotationy + orientx;
-				tposz = info.rotationz;
+				posz = basez + tdist * Mathf.Cos (orientx / 180.0f * Mathf.PI);
+				rotatx = info.rotationx;
+				rotaty = info.rotationy + orientx;
+				rotatz = info.rotationz;
 				
 			} else {
-				posx = anglex + info.positionx;
+				posx = basex + info.positionx;
 				posy = info.positiony + sceneInfos [curScene].curPlaneY;
-				posz = angley + info.positionz;
-				tposx = info.rotationx;
-				tposr = info.rotationy + orientx;
-				tposz = info.rotationz;
+				posz = basez + info.positionz;
+				rotatx = info.rotationx;
+				rotaty = info.rotationy + orientx;
+				rotatz = info.rotationz;
 			}
 			
 			ObjectInfo tInfo = new ObjectInfo(name);
-			tInfo.instanceObject = (GameObject)Instantiate(info.loadObject, new Vector3(posx, posy, posz),
-			                                               Quaternion.Euler(tposx, tposr, tposz));
+			tInfo.instanceObject = Instantiate(info.loadObject, new Vector3(posx, posy, posz),
+			                                               Quaternion.Euler(rotatx, rotaty, rotatz));
 			tInfo.instanceObject.transform.localScale = new Vector3(info.scale, info.scale, info.scale);
 			tInfo.positionx = posx;
 			tInfo.positiony = posy;
 			tInfo.positionz = posz;
-			tInfo.rotationx = tposx;
-			tInfo.rotationy = tposr;
-			tInfo.rotationz = tposz;
+			tInfo.rotationx = rotatx;
+			tInfo.rotationy = rotaty;
+			tInfo.rotationz = rotatz;
 			tInfo.scale = info.scale;
 			tInfo.currentColor = 0;
 			scenes[curScene].Add(tInfo);
@@ -575,7 +575,7 @@ public partial class CameraCSharp : MonoBehaviour {
 			return -1;
 		
 		ObjectInfo tInfo = new ObjectInfo(mname);
-		tInfo.instanceObject = (GameObject)Instantiate(info.loadObject, 
+		tInfo.instanceObject = Instantiate(info.loadObject, 
 		                                               new Vector3(objt.position.x, objt.position.y, objt.position.z),
 		                                               Quaternion.Euler(objt.eulerAngles.x, objt.eulerAngles.y, objt.eulerAngles.z));
 		tInfo.instanceObject.transform.localScale = new Vector3(info.scale, info.scale, info.scale);
@@ -591,11 +591,11 @@ public partial class CameraCSharp : MonoBehaviour {
 		info.objectCount++;
 		setCurrentModel (tInfo);
 		// Returns the new object's index in the scene list. This is the same index that
-		// changeObjTranform takes.
+		// changeObjTransform takes.
 		return scenes[curScene].Count - 1;
 	}
 	
-	public void changeObjTranform(int index, Transform ot) {
+	public void changeObjTransform(int index, Transform ot) {
 		ObjectInfo[] infos = scenes[curScene].ToArray();
 		ObjectInfo info = infos [index];
 		info.instanceObject.transform.position = ot.position;
@@ -619,7 +619,7 @@ public partial class CameraCSharp : MonoBehaviour {
 		string role = objinfo.role;
 		
 		ObjectInfo tInfo = new ObjectInfo(objinfo.modelName);
-		tInfo.instanceObject = (GameObject)Instantiate(info.loadObject,
+		tInfo.instanceObject = Instantiate(info.loadObject,
 		                                               new Vector3 (posx, posy, posz),
 		                                               Quaternion.Euler(rotatx, rotaty, rotatz));
 		tInfo.instanceObject.transform.localScale = new Vector3 (info.scale, info.scale, info.scale);
@@ -646,7 +646,7 @@ public partial class CameraCSharp : MonoBehaviour {
 			
 			sceneInfos [curScene].curPlaneY = info.positiony + float.Parse (info.planeInfos [info.initPlane].planeHeight);
 			sceneInfos [curScene].curPlaneIndex = info.initPlane;
-			string[] xz = caculatexz(info.initPlane);
+			string[] xz = calculatexz(info.initPlane);
 			setCurrentSceneInfoWithMultiPlane (sceneInfos [curScene],
 				                               info.planeInfos [info.initPlane].hint, xz [0], xz [1]);
 		}
@@ -656,7 +656,7 @@ public partial class CameraCSharp : MonoBehaviour {
 		if (-1 == gestureMovObject)
 			return;
 		// The gesture value is added to the yaw in degrees. Pitch and roll are kept as they are.
-		float tt = float.Parse(input);
+		float degrees = float.Parse(input);
 		ObjectInfo[] infos = scenes[curScene].ToArray();
 		ObjectInfo info = infos [gestureMovObject];
 		// Fixed objects ignore gesture rotation. The same check blocks gesture movement in
@@ -664,10 +664,10 @@ public partial class CameraCSharp : MonoBehaviour {
 		if (info.isFixed)
 			return;
 		Vector3 rot = info.instanceObject.transform.eulerAngles;
-		Quaternion quat = Quaternion.Euler(rot.x, rot.y + tt, rot.z);
+		Quaternion quat = Quaternion.Euler(rot.x, rot.y + degrees, rot.z);
 		info.instanceObject.transform.rotation = quat;
 		info.rotationx = rot.x;
-		info.rotationy = rot.y + tt;
+		info.rotationy = rot.y + degrees;
 		info.rotationz = rot.z;
 		updateModelTransform(info, gestureMovObject);
 	}
@@ -677,7 +677,7 @@ public partial class CameraCSharp : MonoBehaviour {
 			return;
 		char[] split1 = {','};
 		string[] results = input.Split (split1,2);
-		float scaning = float.Parse(results[0]);
+		float step = float.Parse(results[0]);
 		// The gesture angle is relative to the screen. Adding the camera's yaw turns it into a
 		// world heading before it is converted to an x/z offset.
 		float angle = float.Parse(results[1]) + this.transform.rotation.eulerAngles.y;
@@ -691,18 +691,18 @@ public partial class CameraCSharp : MonoBehaviour {
 		float posz = transform.position.z;
 		// Horizontal distance between the camera and the object, clamped to at least 0.5 so that
 		// near objects still move.
-		float sint = Mathf.Sqrt ((posx - pposx) * (posx - pposx) + (posz - pposz) * (posz - pposz));
-		if (sint <= 0.5f)
-			sint = 0.5f;
+		float distance = Mathf.Sqrt ((posx - pposx) * (posx - pposx) + (posz - pposz) * (posz - pposz));
+		if (distance <= 0.5f)
+			distance = 0.5f;
 		// Gesture travel grows with the square root of the distance, so far objects move further
 		// per swipe. For example, a distance of 4 doubles the step, and 0.5 or closer multiplies
 		// it by about 0.71.
-		scaning = scaning * Mathf.Sqrt(sint);		
+		step = step * Mathf.Sqrt(distance);		
 		float posy = info.positiony;
 		// (90 - angle) converts a compass-style heading, where 0 means +z, into the math angle, so
 		// cos gives x and sin gives z.
-		float nposx = scaning * Mathf.Cos ((90.0f - angle) / 180.0f * Mathf.PI) + pposx;
-		float nposz = scaning * Mathf.Sin ((90.0f - angle) / 180.0f * Mathf.PI) + pposz;
+		float nposx = step * Mathf.Cos ((90.0f - angle) / 180.0f * Mathf.PI) + pposx;
+		float nposz = step * Mathf.Sin ((90.0f - angle) / 180.0f * Mathf.PI) + pposz;
 		info.instanceObject.transform.position = new Vector3 (nposx, posy, nposz);
 		info.positionx = nposx;
 		info.positiony = posy;

@@ -221,7 +221,7 @@ public partial class CameraCSharp : MonoBehaviour
     /// strings around the scene base, rotated by objroty. Both results are null when either offset
     /// is missing.
     /// </summary>
-    private String[] caculatexz(int index)
+    private String[] calculatexz(int index)
     {
         String[] position = new String[2];
         ModelInfo modelInfo = (ModelInfo)models[sceneInfos[curScene].mpModelName];
@@ -258,15 +258,15 @@ public partial class CameraCSharp : MonoBehaviour
             else
             {
                 if (cx > 0)
-                    ry = 90 - Mathf.Atan(cz / cx) * 180 / 3.1415927f;
+                    ry = 90 - Mathf.Atan(cz / cx) * 180 / Mathf.PI;
                 else
-                    ry = -90 - Mathf.Atan(cz / cx) * 180 / 3.1415927f;
+                    ry = -90 - Mathf.Atan(cz / cx) * 180 / Mathf.PI;
             }
             // With basery=0 and ry=45: yaw=45, so posx=basex+1.414·cos45°=basex+1 and
             // posz=basez+1.
             float yaw = basery + ry;
-            float posx = basex + r * Mathf.Cos((90 - yaw) * 3.1415927f / 180);
-            float posz = basez + r * Mathf.Sin((90 - yaw) * 3.1415927f / 180);
+            float posx = basex + r * Mathf.Cos((90 - yaw) * Mathf.PI / 180);
+            float posz = basez + r * Mathf.Sin((90 - yaw) * Mathf.PI / 180);
             position[0] = posx.ToString();
             position[1] = posz.ToString();
             return position;
@@ -310,7 +310,7 @@ public partial class CameraCSharp : MonoBehaviour
             // The floor height is stored as text, relative to the model's positiony; a value that
             // is not a number throws here.
             sceneInfos[curScene].curPlaneY = modelInfo.positiony + float.Parse(modelInfo.planeInfos[sceneInfos[curScene].curPlaneIndex].planeHeight);
-            String[] position = caculatexz(newIndex);
+            String[] position = calculatexz(newIndex);
             setCurrentSceneInfoWithMultiPlane(
                sceneInfos[curScene],
                modelInfo.planeInfos[sceneInfos[curScene].curPlaneIndex].hint,
@@ -595,7 +595,7 @@ public partial class CameraCSharp : MonoBehaviour
         float ddx = ox - cx;
         float ddz = oz - cz;
         if (ddx != 0)
-            mra = (float)(Mathf.Atan(ddz / ddx) * 180 / 3.1415927f);
+            mra = Mathf.Atan(ddz / ddx) * 180 / Mathf.PI;
         else
         {
             if (ddz >= 0)

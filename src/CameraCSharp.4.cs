@@ -616,7 +616,7 @@ public partial class CameraCSharp : MonoBehaviour
             // If the model XML does not register this name, the chain stops here: later objects
             // are not loaded and the mode never starts.
             if(info != null)
-            StartCoroutine(asycCreateModel(bname, info, obj, index, sm, objlist, uabversion));
+            StartCoroutine(asynCreateModel(bname, info, obj, index, sm, objlist, uabversion));
 
 
         }
@@ -678,10 +678,8 @@ public partial class CameraCSharp : MonoBehaviour
     /// Loads the single multi-plane model; once it is placed, loadModeModels hands on to
     /// loadModeModelsInScene, which loads the group's bundles and starts the mode.
     /// </summary>
-    private void dynamicLoadMPModelInScene(ObjectInfo MPobj, string uabversion)
+    private void dynamicLoadMPModelInScene(ObjectInfo obj, string uabversion)
     {
-
-        ObjectInfo obj = MPobj;
 
         ModelInfo info;
    
@@ -948,10 +946,10 @@ public partial class CameraCSharp : MonoBehaviour
 
         ObjectInfo[] objInfo = scenes[curScene].ToArray();
         
-        string dnn = objInfo[index].modelName;
+        string indexName = objInfo[index].modelName;
           
         //如果传来的值与游戏场景中该索引的模型名字不符，直接返回
-        if (!modelName.Equals(dnn))
+        if (!modelName.Equals(indexName))
             return;
 
 

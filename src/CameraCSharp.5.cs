@@ -232,53 +232,51 @@ public partial class CameraCSharp : MonoBehaviour {
 			ObjectInfo[] objInfos = scenes [curScene].ToArray ();
 			if (drivingObject != -1) {
 				ObjectInfo drivingObjInfo = objInfos [drivingObject];
-				mimiCameraOper.setTarget (drivingObjInfo.instanceObject.transform);
+				miniMapCameraOper.setTarget (drivingObjInfo.instanceObject.transform);
 			}else {
 				if (miniMapOrigin == null)
 					miniMapOrigin = new GameObject ();
-				GameObject obj = miniMapOrigin;
-				obj.transform.position = new Vector3 (0, 0, 0);
-				obj.transform.rotation = Quaternion.Euler (90, 0, 0);
-				mimiCameraOper.setTarget (obj.transform);
+				miniMapOrigin.transform.position = new Vector3 (0, 0, 0);
+				miniMapOrigin.transform.rotation = Quaternion.Euler (90, 0, 0);
+				miniMapCameraOper.setTarget (miniMapOrigin.transform);
 			}
 		} else {
 			if (miniMapOrigin == null)
 				miniMapOrigin = new GameObject ();
-			GameObject obj = miniMapOrigin;
-			obj.transform.position = new Vector3 (0, 0, 0);
-			obj.transform.rotation = Quaternion.Euler (90, 0, 0);
-			mimiCameraOper.setTarget (obj.transform);
+			miniMapOrigin.transform.position = new Vector3 (0, 0, 0);
+			miniMapOrigin.transform.rotation = Quaternion.Euler (90, 0, 0);
+			miniMapCameraOper.setTarget (miniMapOrigin.transform);
 		}
 	}
 
 	private void openMiniMapCamera(string input) {
 		updateMiniMapCamera ();
-		mimiCameraOper.openCamera ();
+		miniMapCameraOper.openCamera ();
 	}
 
 	private void closeMiniMapCamera(string input) {
-		mimiCameraOper.closeCamera ();
+		miniMapCameraOper.closeCamera ();
 	}
 
 	private void changeMiniMapCamera(string input) {
 		// Each step changes the camera size by 5 and the icon scale by 0.5 together, so the icon
 		// stays in proportion.
-		float initSize = mimiCameraOper.getInitCameraSize ();
+		float initSize = miniMapCameraOper.getInitCameraSize ();
 		if (input.Equals("big")) {
-			float newCameraSize = mimiCameraOper.getCameraSize () + 5.0f;
+			float newCameraSize = miniMapCameraOper.getCameraSize () + 5.0f;
 			float oldLocalScale = arCameraIcon.gameObject.transform.localScale.x;
 			Vector3 newLocalScale = new Vector3 (oldLocalScale + 0.5f, oldLocalScale + 0.5f, oldLocalScale + 0.5f);
-			mimiCameraOper.setCameraSize (newCameraSize);
+			miniMapCameraOper.setCameraSize (newCameraSize);
 			arCameraIcon.gameObject.transform.localScale = newLocalScale;
 		}else if (input.Equals("small")) {
 			// Shrinking stops at the initial size. For example, with an initial size of 10, a size
 			// of 15 shrinks to 10, and a further "small" does nothing.
-			if (mimiCameraOper.getCameraSize () <= initSize)
+			if (miniMapCameraOper.getCameraSize () <= initSize)
 				return;
-			float newCameraSize = mimiCameraOper.getCameraSize () - 5.0f;
+			float newCameraSize = miniMapCameraOper.getCameraSize () - 5.0f;
 			float oldLocalScale = arCameraIcon.gameObject.transform.localScale.x;
 			Vector3 newLocalScale = new Vector3 (oldLocalScale - 0.5f, oldLocalScale - 0.5f, oldLocalScale - 0.5f);
-			mimiCameraOper.setCameraSize (newCameraSize);
+			miniMapCameraOper.setCameraSize (newCameraSize);
 			arCameraIcon.gameObject.transform.localScale = newLocalScale;
 		}
 	}
@@ -359,11 +357,11 @@ public partial class CameraCSharp : MonoBehaviour {
 					// For example, with (1,0) and angle 90, the length is 1 and the base angle is
 					// 0, giving (0,1). A point on the axis (length 0) takes base angle 0 and stays.
 					float length = Mathf.Sqrt(newX*newX + newZ*newZ);
-					float newangle = (length == 0) ? 0 : (float)(Mathf.Acos(newX / length) * 180.0f / 3.1415926f);
+					float newangle = (length == 0) ? 0 : Mathf.Acos(newX / length) * 180.0f / 3.1415926f;
 					newangle = newangle* ((newZ < 0) ? (-1) : 1);
 					float newangle2 = newangle + angle;
-					newX = (float)(length * Mathf.Cos(newangle2 * 3.1415926f / 180.0f));
-					newZ = (float)(length * Mathf.Sin(newangle2 * 3.1415926f / 180.0f));
+					newX = length * Mathf.Cos(newangle2 * 3.1415926f / 180.0f);
+					newZ = length * Mathf.Sin(newangle2 * 3.1415926f / 180.0f);
 					objInfo.instanceObject.transform.position = new Vector3(newX,newY,newZ);
 					Vector3 origAngle = objInfo.instanceObject.transform.eulerAngles;
 					// The yaw is reduced by the same angle, so each object's heading turns with
@@ -404,11 +402,11 @@ public partial class CameraCSharp : MonoBehaviour {
 			float newCamY = sceneInfos[curScene].curPlaneY + initHeight ;
 			float newCamZ = zdiff + z;
 			float camlength = Mathf.Sqrt(newCamX*newCamX + newCamZ*newCamZ);
-			float camangle = (float)(Mathf.Acos(newCamX/ camlength) * 180.0f / 3.1415926f);
+			float camangle = Mathf.Acos(newCamX/ camlength) * 180.0f / 3.1415926f;
 			camangle = camangle* ((newCamZ < 0) ? (-1) : 1);
 			float cam_newangle2 = camangle + angle;
-			newCamX = (float)(camlength * Mathf.Cos(cam_newangle2 * 3.1415926f / 180.0f));
-			newCamZ = (float)(camlength * Mathf.Sin(cam_newangle2 * 3.1415926f / 180.0f));
+			newCamX = camlength * Mathf.Cos(cam_newangle2 * 3.1415926f / 180.0f);
+			newCamZ = camlength * Mathf.Sin(cam_newangle2 * 3.1415926f / 180.0f);
 
 			position = new Vector3(newCamX,newCamY,newCamZ);
 			transform.position = position;
@@ -475,20 +473,20 @@ public partial class CameraCSharp : MonoBehaviour {
 			ObjectInfo drivingObjInfo = objInfos [index];
 			ModelInfo modelinfo = (ModelInfo)models[drivingObjInfo.modelName];
 
-			AnimalUserControl animlControl = null;
+			AnimalUserControl animalControl = null;
 
 			if (modelinfo.animaldriving == true) {
-				animlControl = drivingObjInfo.instanceObject.GetComponent<AnimalUserControl>();
+				animalControl = drivingObjInfo.instanceObject.GetComponent<AnimalUserControl>();
 			} else if (modelinfo.animalridedriving == true) {
-				Component []restart_comps_new = drivingObjInfo.instanceObject.GetComponentsInChildren(typeof(AnimalUserControl));
-				if(restart_comps_new != null)
+				Component []animalControls = drivingObjInfo.instanceObject.GetComponentsInChildren(typeof(AnimalUserControl));
+				if(animalControls != null)
 				{
-					foreach(Component comp in restart_comps_new)
+					foreach(Component comp in animalControls)
 					{
 						AnimalUserControl arc = (AnimalUserControl)comp;
 						if(arc.gameObject.name.Contains("Horse 2 Carriage Right"))
 						{
-							animlControl = arc;
+							animalControl = arc;
 							break;
 						}
 					}
@@ -496,10 +494,10 @@ public partial class CameraCSharp : MonoBehaviour {
 			}
 
 			//set Driving Animal
-			if (animlControl != null) {
+			if (animalControl != null) {
 				Debug.Log ("set AnimalUserControl ");
 				drivingObject = index;
-				drivingAnimal = animlControl;
+				drivingAnimal = animalControl;
 				drivingAnimal.start ();
 				drivingAnimal.setAnimalSpeedLevel(2);
 				drivingObjInfo.isAnimalDriving = true;

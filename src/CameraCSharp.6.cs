@@ -18,7 +18,7 @@ public partial class CameraCSharp : MonoBehaviour {
 		int index = int.Parse(input);
 		if (index == -1)
 		{
-			//stop car driving mode
+			//stop plane driving mode
 			ObjectInfo[] objInfo = scenes[curScene].ToArray();
 			// Uses drivingObject as the stored index, so this branch expects a plane to be
 			// driving; it reads drivingPlane and drivingObject before clearing them.
@@ -719,7 +719,7 @@ public partial class CameraCSharp : MonoBehaviour {
     /// startModeFromLocscene. The chain runs one bundle at a time, so only one request is ever held
     /// in asynLoadRequest and asynLoadObjectRequest.
     /// </summary>
-    IEnumerator asycCreateModel(string bname, ModelInfo info, ObjectInfo objinfo, int index, string sm, List<ObjectInfo> objlist, string uabversion)
+    IEnumerator asynCreateModel(string bname, ModelInfo info, ObjectInfo objinfo, int index, string sm, List<ObjectInfo> objlist, string uabversion)
     {
         //async loading assetbundle
         asynLoadRequest = AssetBundle.LoadFromFileAsync(bname);
@@ -769,7 +769,7 @@ public partial class CameraCSharp : MonoBehaviour {
     
     
     /// <summary>
-    /// Same load sequence as asycCreateModel, but instead of advancing an index it hands control
+    /// Same load sequence as asynCreateModel, but instead of advancing an index it hands control
     /// back to loadModeModelsInScene after every model.
     /// </summary>
     IEnumerator loadModeModels(string bname, ModelInfo info, ObjectInfo objinfo)

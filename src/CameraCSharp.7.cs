@@ -19,17 +19,17 @@ public partial class CameraCSharp : MonoBehaviour
         Debug.Log("asynLoadModel");
         asynLoadRequest = AssetBundle.LoadFromFileAsync(bname);
         yield return asynLoadRequest;
-        AssetBundle bc = asynLoadRequest.assetBundle;
+        AssetBundle bundle = asynLoadRequest.assetBundle;
         // A bundle file that cannot be read gives no bundle, and so no prefab.
-        if (bc != null)
+        if (bundle != null)
         {
-            asynLoadObjectRequest = bc.LoadAssetAsync<GameObject>(info.objectName);
+            asynLoadObjectRequest = bundle.LoadAssetAsync<GameObject>(info.objectName);
             yield return asynLoadObjectRequest;
             info.loadObject = asynLoadObjectRequest.asset as GameObject;
-            info.loadBundle = bc;
+            info.loadBundle = bundle;
             // Unload(false) frees the bundle's own data but keeps the prefab already loaded, so
             // info.loadObject stays usable.
-            bc.Unload(false);
+            bundle.Unload(false);
         }
         asynLoadRequest = null;
         asynLoadObjectRequest = null;

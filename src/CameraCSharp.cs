@@ -68,7 +68,7 @@ public partial class CameraCSharp : MonoBehaviour
 	private FPSCamera fpsCameraOper;
 	private GameObject arCameraIcon;
 	private GameObject minimapCamera;
-	private MiniMapCamera mimiCameraOper;
+	private MiniMapCamera miniMapCameraOper;
 	// The point over the origin that the mini-map looks down on, made once.
 	private GameObject miniMapOrigin;
 	private GameObject plane;
@@ -293,7 +293,6 @@ public partial class CameraCSharp : MonoBehaviour
 		// aspect of 1.7778, m00 becomes about 3.190.
 		pMatrix.m00 = pMatrix.m11/oldAspect;
 		camera.projectionMatrix = pMatrix;
-		Matrix4x4 pMatrix2 = camera.projectionMatrix;
 	}
 
 	void ProjectUpdate()
@@ -459,8 +458,8 @@ public partial class CameraCSharp : MonoBehaviour
 		arCameraIcon = GameObject.Find("/ARCameraIcon");
 
 		minimapCamera = GameObject.Find("/MiniMapCamera");
-		mimiCameraOper = minimapCamera.GetComponent<MiniMapCamera>();
-		mimiCameraOper.closeCamera();
+		miniMapCameraOper = minimapCamera.GetComponent<MiniMapCamera>();
+		miniMapCameraOper.closeCamera();
 
 		plane = GameObject.Find("/Plane");
 		
@@ -707,8 +706,7 @@ public partial class CameraCSharp : MonoBehaviour
 		// these calls do nothing by default.
 		if (showDebugToAndroid)
 		{
-			string order = d;
-			jo.Call("displayDataFromUnity", order);
+			jo.Call("displayDataFromUnity", d);
 		}
 	}
 

@@ -51,7 +51,7 @@ public class FPSCamera : MonoBehaviour
 
     public void setfpsCameraRotation(float p, float a)
     {
-        transform.localRotation = Quaternion.Euler((float)p, (float)a, 0.0f);
+        transform.localRotation = Quaternion.Euler(p, a, 0.0f);
     }
 
     /// <summary>

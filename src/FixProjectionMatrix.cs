@@ -38,7 +38,6 @@ public class FixProjectionMatrix : MonoBehaviour, IVideoBackgroundEventHandler
     /// </summary>
     public void OnVideoBackgroundConfigChanged()
     {
-        int i = 1;
         foreach (Camera camera in mCameras)
         {
             Matrix4x4 proj = camera.projectionMatrix;
@@ -55,8 +54,6 @@ public class FixProjectionMatrix : MonoBehaviour, IVideoBackgroundEventHandler
             }
             // The matrix is a struct copy, so it must be assigned back to take effect.
             camera.projectionMatrix = proj;
-            Matrix4x4 p2 = camera.projectionMatrix;
-            i++;
         }
     }
 

@@ -39,7 +39,7 @@ public class FormationMode
      //the moving line of formation
      public Transform cameraPoint;
      //length of the line
-     private float lineLenth= 300;
+     private float lineLength= 300;
      //space between two points in the line
      private float pointSpace=20;
      //distance between the first point in the line and the origin camera point
@@ -244,13 +244,13 @@ public class FormationMode
 
             float aswspace = getActualWSpace(minfo, wSpace);
 
-            float single_lenth = minfo.lengthz;
+            float single_length = minfo.lengthz;
             float single_width = minfo.widthx;
             // A row's width is count widths plus the gaps between them. Three cars of width 2 with
             // a 2.25 gap give 6 + 4.5 = 10.5.
             mw = single_width * cnum[i] + aswspace * (cnum[i] - 1);
             if (i == 0) {
-                ml = single_lenth;
+                ml = single_length;
                 flength = ml;
                 fwidth = mw;
                 
@@ -258,7 +258,7 @@ public class FormationMode
             else {
                 // Rows are stacked one behind another, so the length adds each row's length plus
                 // lSpace. The width is the widest row.
-                ml = ml + lSpace + single_lenth;
+                ml = ml + lSpace + single_length;
                 flength = ml;
                 if (fwidth < mw) fwidth = mw;
                 
@@ -268,9 +268,9 @@ public class FormationMode
          // The line is stretched when the formation is longer than half of it, so the start offset
          // used in createObjsAtBegin still fits. For example, flength 200 on a 300 line gives nl =
          // 0 + 2, so the line becomes 600.
-         if ( flength > (lineLenth / 2)) {
-            int nl = (int)(flength / lineLenth) + 2;
-            lineLenth *= nl;
+         if ( flength > (lineLength / 2)) {
+            int nl = (int)(flength / lineLength) + 2;
+            lineLength *= nl;
         }
 
      }
@@ -292,7 +292,7 @@ public class FormationMode
 
             float aswspace = getActualWSpace(minfo, wSpace);
 
-             float lenth = minfo.lengthz;
+             float length = minfo.lengthz;
              float width = minfo.widthx;
              float iwidth = width * cnum[i] + aswspace * (cnum[i] - 1);
              // A row 10.5 wide in a formation 14.5 wide starts 2 in from the side.
@@ -303,13 +303,13 @@ public class FormationMode
 
                  // All objects of one row share the same length position, which is half the row's
                  // model length past the row's start.
-                 olp[count] = firstl + lenth * 0.5f; 
+                 olp[count] = firstl + length * 0.5f; 
                  owp[count] = firstw + (width + aswspace) * j + width * 0.5f;
 
                  count++;
              }
-             firstl = firstl + lenth + lSpace;
-            Debug.Log(" calObjPosition als is " + firstl+",ml is "+lenth+",lspace is"+ lSpace);
+             firstl = firstl + length + lSpace;
+            Debug.Log(" calObjPosition als is " + firstl+",ml is "+length+",lspace is"+ lSpace);
         }
 
      }
@@ -324,15 +324,15 @@ public class FormationMode
 
          for (int i = 0; i < tnum; i++) {
              float width = lineDis + owp[i];
-             float lenth = lineLenth * 0.5f;
+             float length = lineLength * 0.5f;
  
              // The start of the line lies half a line length ahead and `width` to the side of the
              // camera point. With width 10 and half length 150, dis is about 150.3.
-             float dis = Mathf.Sqrt(width * width + lenth * lenth);
+             float dis = Mathf.Sqrt(width * width + length * length);
              FormationWaypoint point = new FormationWaypoint();
 
              //among (0,90)
-             float th1 = Mathf.Atan(lenth / width) * 180 / Mathf.PI;
+             float th1 = Mathf.Atan(length / width) * 180 / Mathf.PI;
              float th2 = cameraPoint.eulerAngles.y + th1;
              float ax = cameraPoint.position.x + dis * Mathf.Sin(th2 / 180 * Mathf.PI);
              float ay = curPlaneHeight;
@@ -346,9 +346,9 @@ public class FormationMode
              mfp.position = new Vector3(ax,ay,az);
              mfp.rotation = Quaternion.Euler(gix, giy, giz);
 
-             // The line is lineLenth long and is cut into lineLenth/pointSpace waypoints, which is
+             // The line is lineLength long and is cut into lineLength/pointSpace waypoints, which is
              // 15 for 300 and 20.
-             point.setWaypoints(mfp, (int)lineLenth, (int)(lineLenth / pointSpace));
+             point.setWaypoints(mfp, (int)lineLength, (int)(lineLength / pointSpace));
 
              wayps[i] = point;
          }
@@ -383,9 +383,9 @@ public class FormationMode
          progressNums = new int[tnum];
 
          // Objects start 50 beyond half of the line, measured back from its end. If the formation
-         // would not fit, the offset is cut to lineLenth - flength.
-         float dis = lineLenth * 0.5f + 50;
-         if (flength > (lineLenth - dis)) dis = lineLenth - flength;
+         // would not fit, the offset is cut to lineLength - flength.
+         float dis = lineLength * 0.5f + 50;
+         if (flength > (lineLength - dis)) dis = lineLength - flength;
 
          int initobjNum = objinfos.Count;
          int j = 0;
@@ -393,10 +393,10 @@ public class FormationMode
          for (int i = 0; i < amname.Length; i++) {
              ModelInfo minfo = (ModelInfo) models[amname[i]];
              for (int k = 0; k < cnum[i]; k++) {
-                 // onep is the distance along the object's own line. With lineLenth 300, dis 200
+                 // onep is the distance along the object's own line. With lineLength 300, dis 200
                  // and olp 2, onep = 98. A larger olp gives a smaller onep, so the first row ends
                  // up furthest along the line, in front.
-                 float onep = lineLenth - (dis + olp[j]);
+                 float onep = lineLength - (dis + olp[j]);
                  Vector3 pos = wayps[j].GetRoutePosition(onep);
 
                  Transform tmpl = new GameObject().transform;
@@ -408,7 +408,7 @@ public class FormationMode
                  // in the scene by moving it, if there is one. Every other object is a new instance.
                  if (! inscene && hashtable[amname[i]] == null
                      && (objn = findObjIndex(amname[i], initobjNum)) != -1) {
-                     scene.changeObjTranform(objn, tmpl);
+                     scene.changeObjTransform(objn, tmpl);
                      hashtable.Add(amname[i], "exist");
                      //for horse carriage 
                      if (minfo.animalridedriving) {
@@ -473,66 +473,66 @@ public class FormationMode
      Make all objects in the driving mode.
      */
     private void setStartTarget() {
-        CarAIControl tarv1;
-        CarUserControl tarv2;
-        BikeAIControl tamo1;
-        BikeUserControl tamo2;
-        TankAIController tata1;
-        TankUserController tata2;
-        MalbersAnimations.AnimalAIControl tani1 = null;
-        MalbersAnimations.AnimalUserControl tani2 = null;
-        RigidbodyAvatarAIController tahu1 = null;
-        RigidbodyAvatarUserController tahu2 = null;
+        CarAIControl carAI;
+        CarUserControl carUser;
+        BikeAIControl bikeAI;
+        BikeUserControl bikeUser;
+        TankAIController tankAI;
+        TankUserController tankUser;
+        MalbersAnimations.AnimalAIControl animalAI = null;
+        MalbersAnimations.AnimalUserControl animalUser = null;
+        RigidbodyAvatarAIController humanAI = null;
+        RigidbodyAvatarUserController humanUser = null;
 
          for (int i = 0; i < tnum; i++) {
              ObjectInfo obj = fobjs[i];
             ModelInfo minfo = (ModelInfo)models[obj.modelName];
             if (minfo.modelType.Equals("car")|| minfo.cardriving) {
-                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
-                tarv2 = obj.instanceObject.GetComponent<CarUserControl>();
-                tarv2.enabled = false;
-                tarv1.enabled = true;
-                tarv1.setBrakeCondition(CarAIControl.BrakeCondition.TargetDistance);
-                tarv1.setFixedVelocity(fixedVelocity);
-                tarv1.setLateralWanderDistance(1f);
-                tarv1.setPredictCollision(true);
-                if (minfo.modelType.Equals("bigcar")) tarv1.setPredictCollisionDis(4f);
-                tarv1.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
-                tarv1.SetTarget(targets[i]);
+                carAI = obj.instanceObject.GetComponent<CarAIControl>();
+                carUser = obj.instanceObject.GetComponent<CarUserControl>();
+                carUser.enabled = false;
+                carAI.enabled = true;
+                carAI.setBrakeCondition(CarAIControl.BrakeCondition.TargetDistance);
+                carAI.setFixedVelocity(fixedVelocity);
+                carAI.setLateralWanderDistance(1f);
+                carAI.setPredictCollision(true);
+                if (minfo.modelType.Equals("bigcar")) carAI.setPredictCollisionDis(4f);
+                carAI.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
+                carAI.SetTarget(targets[i]);
  
 
             }
             else if (minfo.modelType.Equals("moto")|| minfo.motodriving){
-                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
-                tamo2 = obj.instanceObject.GetComponent<BikeUserControl>();
-                tamo2.enabled = false;
-                tamo1.enabled = true;
-                tamo1.setBrakeCondition(BikeAIControl.BrakeCondition.TargetDistance);
-                tamo1.setFixedVelocity(fixedVelocity);
-                tamo1.setPredictCollision(true);
-                tamo1.SetTarget(targets[i]);
+                bikeAI = obj.instanceObject.GetComponent<BikeAIControl>();
+                bikeUser = obj.instanceObject.GetComponent<BikeUserControl>();
+                bikeUser.enabled = false;
+                bikeAI.enabled = true;
+                bikeAI.setBrakeCondition(BikeAIControl.BrakeCondition.TargetDistance);
+                bikeAI.setFixedVelocity(fixedVelocity);
+                bikeAI.setPredictCollision(true);
+                bikeAI.SetTarget(targets[i]);
                 
             }
             else if (minfo.modelType.Equals("tank")|| minfo.tankdriving) {
-                tata1 = obj.instanceObject.GetComponent<TankAIController>();
-                tata2 = obj.instanceObject.GetComponent<TankUserController>();
-                tata2.enabled = false;
-                tata1.enabled = true;
-                tata1.setBrakeCondition(TankAIController.BrakeCondition.TargetDistance);
+                tankAI = obj.instanceObject.GetComponent<TankAIController>();
+                tankUser = obj.instanceObject.GetComponent<TankUserController>();
+                tankUser.enabled = false;
+                tankAI.enabled = true;
+                tankAI.setBrakeCondition(TankAIController.BrakeCondition.TargetDistance);
                 // Tanks are given 1.53 times the common speed.
-                tata1.setFixedVelocity(fixedVelocity*1.53f);
-                tata1.setLateralWanderDistance(1f);
-                tata1.setPredictCollision(true);
-                tata1.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
-                tata1.startEngine();
-                tata1.SetTarget(targets[i], null, false);
+                tankAI.setFixedVelocity(fixedVelocity*1.53f);
+                tankAI.setLateralWanderDistance(1f);
+                tankAI.setPredictCollision(true);
+                tankAI.setDimensions(minfo.lengthz, minfo.widthx, minfo.heighty);
+                tankAI.startEngine();
+                tankAI.SetTarget(targets[i], null, false);
  
 
             }
             else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
                 if (minfo.animaldriving) {
-                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
-                    tani2 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
+                    animalAI = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    animalUser = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
                 }
                 else if (minfo.animalridedriving){
                     // For a horse carriage the AI and user controls are taken from the child whose
@@ -543,7 +543,7 @@ public class FormationMode
                          foreach (Component t in tc1) {
                             MalbersAnimations.AnimalUserControl uc = (MalbersAnimations.AnimalUserControl)t;
                             if (uc.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                tani2 = uc;
+                                animalUser = uc;
                                 break;
                             }
                         }
@@ -553,34 +553,34 @@ public class FormationMode
                         foreach (Component t in tc2) {
                             MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
                             if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                tani1 = ac;
+                                animalAI = ac;
                                 break;
                             }
                         }
                     }
                 }
 
-                tani2.enabled = false;
-                tani1.enabled = true;
-                tani1.StoppingDistance = 3f;
-                tani1.AutoSpeed = false;
-                tani1.startAnimalAI(targets[i]);
-                tani1.setAnimalSpeed(2);
+                animalUser.enabled = false;
+                animalAI.enabled = true;
+                animalAI.StoppingDistance = 3f;
+                animalAI.AutoSpeed = false;
+                animalAI.startAnimalAI(targets[i]);
+                animalAI.setAnimalSpeed(2);
  
 
             }
             else if (minfo.modelType.Equals("human") || minfo.humandriving) {
-                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
-                tahu2 = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
-                tahu2.enabled = false;
-                tahu1.enabled = true;
-                tahu1.setAutoSpeed(false);
-                tahu1.setIsPredictCollision(true,0);
-                tahu1.startAvatarAI(true);
+                humanAI = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                humanUser = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
+                humanUser.enabled = false;
+                humanAI.enabled = true;
+                humanAI.setAutoSpeed(false);
+                humanAI.setIsPredictCollision(true,0);
+                humanAI.startAvatarAI(true);
                 if (minfo.humanarmed) {
-                    tahu1.setActiveWeapon(0);
+                    humanAI.setActiveWeapon(0);
                 }
-                tahu1.SetTarget(targets[i]);
+                humanAI.SetTarget(targets[i]);
  
 
             }
@@ -592,29 +592,29 @@ public class FormationMode
      Make all current objects in the end point state.
      */
     private void setStopFormation() {
-        CarAIControl tarv1;
-        BikeAIControl tamo1;
-        TankAIController tata1;
-        MalbersAnimations.AnimalAIControl tani1 = null;
-        RigidbodyAvatarAIController tahu1 = null;
+        CarAIControl carAI;
+        BikeAIControl bikeAI;
+        TankAIController tankAI;
+        MalbersAnimations.AnimalAIControl animalAI = null;
+        RigidbodyAvatarAIController humanAI = null;
         for (int i = 0; i < tnum; i++) {
             ObjectInfo obj = fobjs[i];
             ModelInfo minfo = (ModelInfo)models[obj.modelName];
             if (minfo.modelType.Equals("car") || minfo.cardriving) {
-                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
-                tarv1.SetStop();
+                carAI = obj.instanceObject.GetComponent<CarAIControl>();
+                carAI.SetStop();
             }
             else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
-                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
-                tamo1.SetStop();
+                bikeAI = obj.instanceObject.GetComponent<BikeAIControl>();
+                bikeAI.SetStop();
             }
             else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
-                tata1 = obj.instanceObject.GetComponent<TankAIController>();
-                tata1.SetStop();
+                tankAI = obj.instanceObject.GetComponent<TankAIController>();
+                tankAI.SetStop();
             }
             else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
                 if (minfo.animaldriving) {
-                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    animalAI = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
                 }
                 else {
                     Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
@@ -622,18 +622,18 @@ public class FormationMode
                         foreach (Component t in tc1) {
                             MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
                             if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                tani1 = ac;
+                                animalAI = ac;
                                 break;
                             }
                         }
                     }
                 }
-                tani1.SetStop();
+                animalAI.SetStop();
 
             }
             else if (minfo.modelType.Equals("human") || minfo.humandriving) {
-                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
-                tahu1.SetStop();
+                humanAI = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                humanAI.SetStop();
             }
         }
         atEndPoint = true;
@@ -644,11 +644,11 @@ public class FormationMode
      Reset the states of all current objects. 
      */
     private void moveFormationAtStart(float dis) { 
-        // With dis 0, onedis is lineLenth - flength and onep becomes flength - olp. Each row goes
+        // With dis 0, onedis is lineLength - flength and onep becomes flength - olp. Each row goes
         // back to where it would stand if the rear edge of the formation sat at the line's start.
-        float onedis = lineLenth - dis - flength;
+        float onedis = lineLength - dis - flength;
         for (int i = 0; i < tnum; i++) {
-            float onep = lineLenth - (onedis + olp[i]);
+            float onep = lineLength - (onedis + olp[i]);
             Vector3 pos = wayps[i].GetRoutePosition(onep);
             ObjectInfo obj = fobjs[i];
             ModelInfo minfo = (ModelInfo)models[obj.modelName];
@@ -691,37 +691,37 @@ public class FormationMode
 
         //target should re-confirm
         for (int i = 0; i < tnum; i++) {
-            float onep = lineLenth - (onedis + olp[i]);
+            float onep = lineLength - (onedis + olp[i]);
             progressNums[i] = wayps[i].getNextTarget(onep + 10);
             targets[i].position = wayps[i].getWaypoint(progressNums[i]).position;
             targets[i].rotation = wayps[i].getWaypoint(progressNums[i]).rotation;
          }
 
-        CarAIControl tarv1;
-        BikeAIControl tamo1;
-        TankAIController tata1;
-        MalbersAnimations.AnimalAIControl tani1 = null;
-        RigidbodyAvatarAIController tahu1 = null;
+        CarAIControl carAI;
+        BikeAIControl bikeAI;
+        TankAIController tankAI;
+        MalbersAnimations.AnimalAIControl animalAI = null;
+        RigidbodyAvatarAIController humanAI = null;
         for (int i = 0; i < tnum; i++) {
             ObjectInfo obj = fobjs[i];
             ModelInfo minfo = (ModelInfo)models[obj.modelName];
             // DelStop lets objects that were stopped by setStopFormation move again toward their
             // new targets.
             if (minfo.modelType.Equals("car") || minfo.cardriving) {
-                tarv1 = obj.instanceObject.GetComponent<CarAIControl>();
-                tarv1.DelStop();
+                carAI = obj.instanceObject.GetComponent<CarAIControl>();
+                carAI.DelStop();
             }
             else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
-                tamo1 = obj.instanceObject.GetComponent<BikeAIControl>();
-                tamo1.DelStop();
+                bikeAI = obj.instanceObject.GetComponent<BikeAIControl>();
+                bikeAI.DelStop();
             }
             else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
-                tata1 = obj.instanceObject.GetComponent<TankAIController>();
-                tata1.DelStop();
+                tankAI = obj.instanceObject.GetComponent<TankAIController>();
+                tankAI.DelStop();
             }
             else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
                 if (minfo.animaldriving) {
-                    tani1 = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    animalAI = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
                 }
                 else {
                     Component[] tc1 = obj.instanceObject.GetComponentsInChildren(typeof(MalbersAnimations.AnimalAIControl));
@@ -729,18 +729,18 @@ public class FormationMode
                         foreach (Component t in tc1) {
                             MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
                             if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                tani1 = ac;
+                                animalAI = ac;
                                 break;
                             }
                         }
                     }
                 }
-                tani1.DelStop();
+                animalAI.DelStop();
 
             }
             else if (minfo.modelType.Equals("human") || minfo.humandriving) {
-                tahu1 = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
-                tahu1.DelStop();
+                humanAI = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                humanAI.DelStop();
             }
         }
         atEndPoint = false;
@@ -767,8 +767,8 @@ public class FormationMode
                     tobj = objsc[0].transform;
                 }
             }
-            Transform[] one = wayps[i].getWaypoints();
-            Transform etarget = one[one.Length - 1];
+            Transform[] way = wayps[i].getWaypoints();
+            Transform etarget = way[way.Length - 1];
             if ((etarget.position - tobj.position).magnitude < pointToPointThreshold) {
                 res = true;
                 break;
@@ -792,53 +792,53 @@ public class FormationMode
      Stop the mode, make all objects to controll mode and reset the relative variables.
      */
     public void stop() {
-        CarAIControl delaivc;
-        CarUserControl delausc;
-        BikeAIControl delaibc;
-        BikeUserControl delausb;
-        TankAIController delaitc;
-        TankUserController delautc;
-        MalbersAnimations.AnimalAIControl delaic= null;
+        CarAIControl carAI;
+        CarUserControl carUser;
+        BikeAIControl bikeAI;
+        BikeUserControl bikeUser;
+        TankAIController tankAI;
+        TankUserController tankUser;
+        MalbersAnimations.AnimalAIControl animalAI= null;
         // These controls are reused across loop passes. An animal entry with no matching child
         // would keep the previous value.
-        MalbersAnimations.AnimalUserControl delauc = null;
-        RigidbodyAvatarAIController delaihc = null;
-        RigidbodyAvatarUserController delauh = null;
+        MalbersAnimations.AnimalUserControl animalUser = null;
+        RigidbodyAvatarAIController humanAI = null;
+        RigidbodyAvatarUserController humanUser = null;
         status = false;
         for (int i = 0; i < tnum; i++) {
             ObjectInfo obj = fobjs[i];
             ModelInfo minfo = (ModelInfo)models[obj.modelName];
              if (minfo.modelType.Equals("car") || minfo.cardriving) {
-                delaivc = obj.instanceObject.GetComponent<CarAIControl>();
-                delausc = obj.instanceObject.GetComponent<CarUserControl>();
-                delaivc.DelTarget();
-                delaivc.BrakeCar();
-                delaivc.enabled = false;
-                delausc.enabled = true;
+                carAI = obj.instanceObject.GetComponent<CarAIControl>();
+                carUser = obj.instanceObject.GetComponent<CarUserControl>();
+                carAI.DelTarget();
+                carAI.BrakeCar();
+                carAI.enabled = false;
+                carUser.enabled = true;
             }
             else if (minfo.modelType.Equals("moto") || minfo.motodriving) {
-                delaibc = obj.instanceObject.GetComponent<BikeAIControl>();
-                delausb = obj.instanceObject.GetComponent<BikeUserControl>();
-                delaibc.DelTarget();
-                delaibc.enabled = false;
-                delausb.enabled = true;
-                delaibc.BrakeMoto();
-                delaibc = null;
+                bikeAI = obj.instanceObject.GetComponent<BikeAIControl>();
+                bikeUser = obj.instanceObject.GetComponent<BikeUserControl>();
+                bikeAI.DelTarget();
+                bikeAI.enabled = false;
+                bikeUser.enabled = true;
+                bikeAI.BrakeMoto();
+                bikeAI = null;
             }
             else if (minfo.modelType.Equals("tank") || minfo.tankdriving) {
-                delaitc = obj.instanceObject.GetComponent<TankAIController>();
-                delautc = obj.instanceObject.GetComponent<TankUserController>();
-                delaitc.DelTarget();
-                delaitc.stopEngine();
-                delaitc.BrakeTank();
-                delaitc.enabled = false;
-                delautc.enabled = true;
+                tankAI = obj.instanceObject.GetComponent<TankAIController>();
+                tankUser = obj.instanceObject.GetComponent<TankUserController>();
+                tankAI.DelTarget();
+                tankAI.stopEngine();
+                tankAI.BrakeTank();
+                tankAI.enabled = false;
+                tankUser.enabled = true;
 
             }
             else if (minfo.modelType.Equals("animal") || minfo.animaldriving || minfo.animalridedriving) {
                 if (minfo.animaldriving) {
-                    delaic = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
-                    delauc = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
+                    animalAI = obj.instanceObject.GetComponent<MalbersAnimations.AnimalAIControl>();
+                    animalUser = obj.instanceObject.GetComponent<MalbersAnimations.AnimalUserControl>();
                }
                 else if (minfo.animalridedriving) {
 
@@ -847,7 +847,7 @@ public class FormationMode
                         foreach (Component t in tc1) {
                             MalbersAnimations.AnimalUserControl uc = (MalbersAnimations.AnimalUserControl)t;
                             if (uc.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                delauc = uc;
+                                animalUser = uc;
                                 break;
                             }
                         }
@@ -857,28 +857,28 @@ public class FormationMode
                         foreach (Component t in tc2) {
                             MalbersAnimations.AnimalAIControl ac = (MalbersAnimations.AnimalAIControl)t;
                             if (ac.gameObject.name.Contains("Horse 2 Carriage Right")) {
-                                delaic = ac;
+                                animalAI = ac;
                                 break;
                             }
                         }
                     }
                 }
-                delaic.stopAnimalAI();
-                delaic.enabled = false;
-                delauc.enabled = true;
-                delaic.BrakeAnimal();
-                delaic = null;
+                animalAI.stopAnimalAI();
+                animalAI.enabled = false;
+                animalUser.enabled = true;
+                animalAI.BrakeAnimal();
+                animalAI = null;
 
             }
             else if (minfo.modelType.Equals("human") || minfo.humandriving) {
-                delaihc = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
-                delauh = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
-                delaihc.DelTarget();
-                delaihc.stopAvatarAI();
-                delaihc.enabled = false;
-                delauh.enabled = true;
-                delaihc.BrakeHuman();
-                delaihc = null;
+                humanAI = obj.instanceObject.GetComponent<RigidbodyAvatarAIController>();
+                humanUser = obj.instanceObject.GetComponent<RigidbodyAvatarUserController>();
+                humanAI.DelTarget();
+                humanAI.stopAvatarAI();
+                humanAI.enabled = false;
+                humanUser.enabled = true;
+                humanAI.BrakeHuman();
+                humanAI = null;
 
             }
             // Leaving auto mode is reported to the scene through the index stored when the object

@@ -239,11 +239,11 @@ public class HeliFormationMode
             float actualWSpace = getActualWSpace(m);
             float lvalue = m.lengthz;
             float wvalue = m.widthx;
-            float at = wvalue * cnum[i] + actualWSpace * (cnum[i] - 1);
+            float aw = wvalue * cnum[i] + actualWSpace * (cnum[i] - 1);
             // Narrower groups are centred. In a 28-wide formation, two members 4 wide with gap 8
             // take 16, start 6 in, and sit at 8 and 20, either side of the middle at 14.
-            if (at < fwidth)
-                w = (fwidth - at) * 0.5f;
+            if (aw < fwidth)
+                w = (fwidth - aw) * 0.5f;
             else
                 w = 0.0f;
 
@@ -352,13 +352,12 @@ public class HeliFormationMode
                 t1.rotation = Quaternion.Euler(0, angle + 90, 0);
 
                 int sel = -1;
-                ObjectInfo[] objs = objinfos.ToArray();
                 // Outside a prepared scene, the first aircraft of each model name reuses the
                 // existing scene object, if there is one. Every other one is newly created.
                 if (!inscene && existObj[amname[i]] == null
                     && (sel = findObjIndex(amname[i], initObjNum)) != -1)
                 {
-                    scene.changeObjTranform(sel, t1);
+                    scene.changeObjTransform(sel, t1);
 
                     existObj.Add(amname[i], "exist");
                 }
@@ -366,9 +365,9 @@ public class HeliFormationMode
                 {
                     sel = scene.createModelWithTransform(amname[i], t1);
                 }
-                // The list is read again because a model created above only appears in the
-                // refreshed copy.
-                objs = objinfos.ToArray();
+                // The list is read after any creation, because a model created above only appears
+                // in a fresh copy.
+                ObjectInfo[] objs = objinfos.ToArray();
                 if (sel != -1)
                 {
                     // sepoints keeps each start pose, which singleUpdate later uses as the landing
@@ -429,12 +428,12 @@ public class HeliFormationMode
             if (m.modelType.Equals("helicopter") || m.helicopterdriving)
             {
                 // AI control replaces user control until stop swaps them back.
-                HelicopterAIController nvc = oi.instanceObject.GetComponent<HelicopterAIController>();
+                HelicopterAIController controllerAi = oi.instanceObject.GetComponent<HelicopterAIController>();
                 HelicopterUserControl uc = oi.instanceObject.GetComponent<HelicopterUserControl>();
                 uc.enabled = false;
-                nvc.enabled = true;
-                nvc.SetTarget(targets[i]);
-                nvc.setLanding(false);
+                controllerAi.enabled = true;
+                controllerAi.SetTarget(targets[i]);
+                controllerAi.setLanding(false);
             }
         }
     }
@@ -453,10 +452,10 @@ public class HeliFormationMode
             ModelInfo m = (ModelInfo)models[oi.modelName];
             if (m.modelType.Equals("helicopter") || m.helicopterdriving)
             {
-                HelicopterAIController nvc = oi.instanceObject.GetComponent<HelicopterAIController>();
+                HelicopterAIController controllerAi = oi.instanceObject.GetComponent<HelicopterAIController>();
                 HelicopterUserControl uc = oi.instanceObject.GetComponent<HelicopterUserControl>();
-                nvc.SetTarget(null);
-                nvc.enabled = false;
+                controllerAi.SetTarget(null);
+                controllerAi.enabled = false;
                 uc.enabled = true;
             }
             wayps[i].ClearWaypoint();
@@ -484,16 +483,16 @@ public class HeliFormationMode
         }
         tmax = tmin + cnum[an]-1;
         // True only when every member of the group is marked on this same waypoint.
-        bool b = true;
+        bool allMarked = true;
         for (int i = tmin; i <= tmax; i++)
         {
             if (signalNums[i] != progressNum)
             {
-                b = false;
+                allMarked = false;
                 break;
             }
         }
-        return b;
+        return allMarked;
     }
     private void resetArrayLine(int t)
     {
@@ -564,31 +563,30 @@ public class HeliFormationMode
     }
     private void singleUpdate(int i)
     {
-        float pcontrol1 = 100.0f;
-        float pcontrol2 = 0.1f;
-        float st1 = 10.0f;
-        float st2 = 0.1f;
+        float lookAheadForTargetOffset = 100.0f;
+        float lookAheadForTargetFactor = 0.1f;
+        float lookAheadForSpeedOffset = 10.0f;
+        float lookAheadForSpeedFactor = 0.1f;
 
-        float sp = 4.0f;
+        float pointToPointThreshold = 4.0f;
         bool anyarray = false;
         bool uplineexist = false;
-        HelicopterAIController nvc = fobjs[i].instanceObject.GetComponent<HelicopterAIController>();
-        WaypointHeliShower wps = fobjs[i].instanceObject.GetComponent<WaypointHeliShower>();
+        HelicopterAIController controllerAi = fobjs[i].instanceObject.GetComponent<HelicopterAIController>();
         if (m_landing)
         {
             //到达着陆开始点后就开始降落
-            int q = wayps[i].GetNextWaypoint(progressDistances[i]);
-            int w = wayps[i].getLandingStartPoint();
-            if (nvc.getLanding())
+            int nextWaypoint = wayps[i].GetNextWaypoint(progressDistances[i]);
+            int landingStartPoint = wayps[i].getLandingStartPoint();
+            if (controllerAi.getLanding())
             {
                 return;
             }
             else
             {
-                if (q > w)
+                if (nextWaypoint > landingStartPoint)
                 {
-                    nvc.SetTarget(sepoints[i]);
-                    nvc.setLanding(m_landing);
+                    controllerAi.SetTarget(sepoints[i]);
+                    controllerAi.setLanding(m_landing);
                     return;
                 }
             }
@@ -613,7 +611,7 @@ public class HeliFormationMode
                     signalNums[i] = progressnum - 1;
                     progressNums[i] = progressnum - 1;
                     resetPreArrayLine(i, signalNums[i]);
-                    nvc.SetTarget(null);
+                    controllerAi.SetTarget(null);
                     anyarray = true;
                     if (isArrayLine(i, progressNums[i]))
                     {
@@ -634,7 +632,7 @@ public class HeliFormationMode
             // group in front.
             if (cur > lp - 0.15f)
             {
-               nvc.SetTarget(null);
+               controllerAi.SetTarget(null);
                 uplineexist = true;
             }
             else
@@ -658,19 +656,19 @@ public class HeliFormationMode
             
             // Lookahead grows with speed: at 50 the position target is 105 ahead and the heading
             // is taken 15 ahead.
-            float lDistance = pcontrol1 + pcontrol2 * fobjspeeds[i];
-            float llDistance = st1 + st2 * fobjspeeds[i];
+            float lDistance = lookAheadForTargetOffset + lookAheadForTargetFactor * fobjspeeds[i];
+            float llDistance = lookAheadForSpeedOffset + lookAheadForSpeedFactor * fobjspeeds[i];
             HeliFormationWaypoint.RoutePoint rp = wayps[i].GetRoutePoint(progressDistances[i] + lDistance);
             HeliFormationWaypoint.RoutePoint rpp = wayps[i].GetRoutePoint(progressDistances[i] + llDistance);
             targets[i].position = rp.position;
             targets[i].rotation = Quaternion.LookRotation(rpp.direction);
-            HeliFormationWaypoint.RoutePoint rppp = wayps[i].GetRoutePoint(progressDistances[i]);
-            Vector3 pdir = (rppp.position - fobjs[i].instanceObject.transform.position);
+            HeliFormationWaypoint.RoutePoint progressPoint = wayps[i].GetRoutePoint(progressDistances[i]);
+            Vector3 progressDelta = (progressPoint.position - fobjs[i].instanceObject.transform.position);
             // A negative product means the aircraft has already passed its progress point, so
             // progress moves up by half the gap.
-            if (Vector3.Dot(pdir, rppp.direction) < 0.0f)
+            if (Vector3.Dot(progressDelta, progressPoint.direction) < 0.0f)
             {
-                progressDistances[i] = progressDistances[i] + pdir.magnitude * 0.5f;
+                progressDistances[i] = progressDistances[i] + progressDelta.magnitude * 0.5f;
                 if (wrongways[i] > 0)
                     wrongways[i] = 0;
             }
@@ -693,18 +691,19 @@ public class HeliFormationMode
         }
         else
         {
-            if ((targets[i].position - fobjs[i].instanceObject.transform.position).magnitude < sp)
+            if ((targets[i].position - fobjs[i].instanceObject.transform.position).magnitude < pointToPointThreshold)
             {
-                // Arriving within sp advances the index, wrapping round the route's point count.
+                // Arriving within pointToPointThreshold advances the index, wrapping round the
+                // route's point count.
                 p2pprogressNums[i] = (p2pprogressNums[i] + 1) % wayps[i].getWayPointNum();
             }
             targets[i].position = wayps[i].getWayPoint(p2pprogressNums[i] + 1).position;
             targets[i].rotation = wayps[i].getWayPoint(p2pprogressNums[i] + 1).rotation;
-            HeliFormationWaypoint.RoutePoint rppp = wayps[i].GetRoutePoint(progressDistances[i]);
-            Vector3 pdir = (rppp.position - fobjs[i].instanceObject.transform.position);
-            if (Vector3.Dot(pdir, rppp.direction) < 0.0f)
+            HeliFormationWaypoint.RoutePoint progressPoint = wayps[i].GetRoutePoint(progressDistances[i]);
+            Vector3 progressDelta = (progressPoint.position - fobjs[i].instanceObject.transform.position);
+            if (Vector3.Dot(progressDelta, progressPoint.direction) < 0.0f)
             {
-                progressDistances[i] = progressDistances[i] + pdir.magnitude;
+                progressDistances[i] = progressDistances[i] + progressDelta.magnitude;
             }
             lastPositions[i] = fobjs[i].instanceObject.transform.position;
         }
@@ -715,12 +714,12 @@ public class HeliFormationMode
             // The target is handed back only when the aircraft is waiting neither on its own group
             // nor on the group in front.
             if (!anyarray && !uplineexist)
-                nvc.SetTarget(targets[i]);
+                controllerAi.SetTarget(targets[i]);
         }
         else
         {
             if (!anyarray)
-                nvc.SetTarget(targets[i]);
+                controllerAi.SetTarget(targets[i]);
         }
     }
     //编队管理的更新函数

@@ -205,7 +205,7 @@ public class HeliFormationWaypoint{
 
   public void RelocateWaypoint(){
 
-    Vector3 taget_position = new Vector3(cameraPoint.position.x, this.waypointHeight, cameraPoint.position.z);
+    Vector3 basePosition = new Vector3(cameraPoint.position.x, this.waypointHeight, cameraPoint.position.z);
 
     float y_angle = cameraPoint.eulerAngles.y;
 		var refPoint = new GameObject().transform;
@@ -213,7 +213,7 @@ public class HeliFormationWaypoint{
     refPoint.rotation = Quaternion.Euler(0,y_angle,0);
     // The start sits straightWids ahead of the camera and frontLens to its left, at
     // waypointHeight.
-    this.startPoint = taget_position + 1f*refPoint.forward*this.straightWids - refPoint.right*this.frontLens;
+    this.startPoint = basePosition + 1f*refPoint.forward*this.straightWids - refPoint.right*this.frontLens;
 
     // The points of an earlier loop are replaced.
     destroyPoints(this.relocWaypoints);

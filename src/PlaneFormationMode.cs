@@ -199,7 +199,7 @@ public class PlaneFormationMode : MonoBehaviour
     {
         this.flength = 0;
         this.fwidth = 0;
-        float alengthSum = 0, awidthMid;
+        float alengthSum = 0, rowWidth;
         for (int i = 0; i < amname.Length; i++)
         {
             ModelInfo modelInfo = (ModelInfo)models[amname[i]];
@@ -208,12 +208,12 @@ public class PlaneFormationMode : MonoBehaviour
             float awidth = modelInfo.widthx;
             // Row width is the planes plus the gaps between them. For example, widthx 12 and
             // lengthz 20 give a gap of 20, so 3 planes take 12*3 + 20*2 = 76.
-            awidthMid = awidth * cnum[i] + actualwSpace * (cnum[i] - 1);
+            rowWidth = awidth * cnum[i] + actualwSpace * (cnum[i] - 1);
             if (i == 0)
             {
                 alengthSum = alength;
                 this.flength = alengthSum;
-                this.fwidth = awidthMid;
+                this.fwidth = rowWidth;
             }
             else
             {
@@ -221,8 +221,8 @@ public class PlaneFormationMode : MonoBehaviour
                 // 90. Width is the widest row.
                 alengthSum = alengthSum + lSpace + alength;
                 this.flength = alengthSum;
-                if (this.fwidth < awidthMid)
-                    this.fwidth = awidthMid;
+                if (this.fwidth < rowWidth)
+                    this.fwidth = rowWidth;
             }
         }
     }
@@ -232,30 +232,30 @@ public class PlaneFormationMode : MonoBehaviour
         // Needs fwidth from calFormationSetting, so it must run after it.
         olp = new float[tnum];
         owp = new float[tnum];
-        int arrayid = 0;
+        int objindex = 0;
         //left to right, red to blue
         float alengthSum = 0;
         //top to bottom, first plane to last plane;
-        float awidthSum;
-        float awidthMid;
+        float rowOffset;
+        float rowWidth;
         for (int i = 0; i < amname.Length; i++)
         {
             ModelInfo modelInfo = (ModelInfo)models[amname[i]];
             float actualwSpace = getActualWSpace(modelInfo);
             float alength = modelInfo.lengthz;
             float awidth = modelInfo.widthx;
-            awidthMid = awidth * cnum[i] + actualwSpace * (cnum[i] - 1);
+            rowWidth = awidth * cnum[i] + actualwSpace * (cnum[i] - 1);
             // Narrower rows are centred. With fwidth 100 and a row of 76, the offset is 12, giving
             // owp 18 for the first plane and 50 for the second.
-            if (awidthMid < fwidth)
-                awidthSum = (fwidth - awidthMid) * 0.5f;
+            if (rowWidth < fwidth)
+                rowOffset = (fwidth - rowWidth) * 0.5f;
             else
-                awidthSum = 0;
+                rowOffset = 0;
             for (int j = 0; j < cnum[i]; j++)
             {
-                olp[arrayid] = alengthSum + alength * 0.5f;
-                owp[arrayid] = awidthSum + (awidth + actualwSpace) * j + awidth * 0.5f;
-                arrayid++;
+                olp[objindex] = alengthSum + alength * 0.5f;
+                owp[objindex] = rowOffset + (awidth + actualwSpace) * j + awidth * 0.5f;
+                objindex++;
             }
             alengthSum = alengthSum + alength + lSpace;
         }
@@ -306,9 +306,7 @@ public class PlaneFormationMode : MonoBehaviour
         for (int i = 0; i < tnum; i++)
         {
             PlaneFormationWaypoint myWaypoint = new PlaneFormationWaypoint(frontSpace, flength, fwidth, cameraPoint);
-            int arrayNum = getArrayNum(i);
-            float pheight = curPlaneHeight;
-            myWaypoint.createWaypoint(pheight, owp[i], olp[i]);
+            myWaypoint.createWaypoint(curPlaneHeight, owp[i], olp[i]);
             wayps[i] = myWaypoint;
         }
     }
@@ -364,7 +362,7 @@ public class PlaneFormationMode : MonoBehaviour
                 if (!inscene && usedModels[amname[i]] == null
                     && (objIndex = findObjIndex(amname[i], initObjNum)) != -1)
                 {
-                    scene.changeObjTranform(objIndex, startPoint);
+                    scene.changeObjTransform(objIndex, startPoint);
                     usedModels.Add(amname[i], "exist");
                 }
                 else
@@ -512,7 +510,7 @@ public class PlaneFormationMode : MonoBehaviour
         {
             controllerai = fobjs[i].instanceObject.GetComponent<AeroplaneAiControl>();
             if (!controllerai.getTakenOff())
-                ret = false; ;
+                ret = false;
         }
         return ret;
     }
@@ -555,16 +553,16 @@ public class PlaneFormationMode : MonoBehaviour
         float thre = 4;
         AeroplaneController controller = fobjs[i].instanceObject.GetComponent<AeroplaneController>();
         AeroplaneAiControl controllerAi = fobjs[i].instanceObject.GetComponent<AeroplaneAiControl>();
-        WaypointPlaneShower condition = fobjs[i].instanceObject.GetComponent<WaypointPlaneShower>();
+        WaypointPlaneShower shower = fobjs[i].instanceObject.GetComponent<WaypointPlaneShower>();
         // A WaypointPlaneShower on the plane overrides the default look-ahead and threshold
         // values.
-        if (condition != null)
+        if (shower != null)
         {
-            lookAheadForTargetOffset = condition.getLookAheadForTargetOffset();
-            lookAheadForTargetFactor = condition.getLookAheadForTargetFactor();
-            lookAheadForSpeedOffset = condition.getLookAheadForSpeedOffset();
-            lookAheadForSpeedFactor = condition.getLookAheadForSpeedFactor();
-            thre = condition.getPointToPointThreshold();
+            lookAheadForTargetOffset = shower.getLookAheadForTargetOffset();
+            lookAheadForTargetFactor = shower.getLookAheadForTargetFactor();
+            lookAheadForSpeedOffset = shower.getLookAheadForSpeedOffset();
+            lookAheadForSpeedFactor = shower.getLookAheadForSpeedFactor();
+            thre = shower.getPointToPointThreshold();
         }
         if (m_landing)
         {
@@ -579,10 +577,10 @@ public class PlaneFormationMode : MonoBehaviour
                 // height, so each plane returns toward its own start height.
                 if (this.progressPercents[i] > this.landingStartPercents[i])
                 {
-                    GameObject tempo = new GameObject();
-                    tempo.transform.position = new Vector3(wayps[i].getWayPoint(0).position.x, sepoints[i].position.y, wayps[i].getWayPoint(0).position.z);
-                    tempo.transform.rotation = wayps[i].getWayPoint(0).rotation;
-                    controllerAi.SetTarget(tempo.transform);
+                    GameObject landingTarget = new GameObject();
+                    landingTarget.transform.position = new Vector3(wayps[i].getWayPoint(0).position.x, sepoints[i].position.y, wayps[i].getWayPoint(0).position.z);
+                    landingTarget.transform.rotation = wayps[i].getWayPoint(0).rotation;
+                    controllerAi.SetTarget(landingTarget.transform);
                     controllerAi.setLanding(m_landing, sepoints[i].position.y);
                     return;
                 }
@@ -592,25 +590,25 @@ public class PlaneFormationMode : MonoBehaviour
         {
             // A plane is marked once it has finished a loop, and the mark is only cleared by
             // setStartTarget. Landing starts only when every plane is marked.
-            int szY = wayps[i].getLoopSequo(this.progressDistances[i]);
-            if (szY > 0)
+            int laps = wayps[i].getLoopSequo(this.progressDistances[i]);
+            if (laps > 0)
                 this.mlandings[i] = true;
-            bool isALLL = true;
+            bool allLooped = true;
             for (int j = 0; j < tnum; j++)
             {
                 if (!this.mlandings[j])
                 {
-                    isALLL = false;
+                    allLooped = false;
                     break;
                 }
             }
-            if (isALLL)
+            if (allLooped)
                 this.m_landing = true;
         }
         int an = getArrayNum(i);
         if (!this.pureplane)
         {
-            float ot;
+            float throttle;
             if (an > 0)
             {
                 // In a mixed formation a later row holds at zero throttle until every plane in the
@@ -620,13 +618,13 @@ public class PlaneFormationMode : MonoBehaviour
                 {
                     if (getTakenOffInArray(an - 1))
                     {
-                        ot = 1f;
+                        throttle = 1f;
                     }
                     else
                     {
-                        ot = 0f;
+                        throttle = 0f;
                     }
-                    controllerAi.throttleRatio = ot;
+                    controllerAi.throttleRatio = throttle;
                 }
             }
         }
@@ -668,20 +666,20 @@ public class PlaneFormationMode : MonoBehaviour
                 }
             }
 
-            float postOffset = 1f;
+            float powerRatio = 1f;
             if (proposal == 1)
             {
-                postOffset = 0.9f;
+                powerRatio = 0.9f;
             }
             else if (proposal == -1)
             {
-                postOffset = 1.1f;
+                powerRatio = 1.1f;
             }
             else
             {
-                postOffset = 1f;
+                powerRatio = 1f;
             }
-            controller.enginePowerRatio = postOffset;
+            controller.enginePowerRatio = powerRatio;
         }
         if (this.smoothRoute)
         {
@@ -808,12 +806,12 @@ public class PlaneFormationMode : MonoBehaviour
 
     private float calculateLandingPercent(int index)
     {
-        int ordinary = getArrayNum(index);
+        int arrayNum = getArrayNum(index);
         float transitionDist = wayps[index].getDistance(15) + 50f;
         // Each row ahead of the last adds 125 units, so front rows turn in to land later along the
         // route. With anum 3, row 0 adds 250, row 1 adds 125 and row 2 adds 0, on top of waypoint
         // 15's distance plus 50.
-        transitionDist += (anum - 1 - ordinary) * 125f;
+        transitionDist += (anum - 1 - arrayNum) * 125f;
         float startLoopPercent = wayps[index].getNextWaypointPercent(transitionDist);
         return startLoopPercent;
     }
