@@ -10,7 +10,7 @@ using Vuforia;
 using Xunit;
 using static Harness;
 
-// Jobs 1 to 14. Models load with the harness's place "0,0,2,0,60": tan(90° - 60°) * 2 = 1.1547005 m
+// Models load with the harness's place "0,0,2,0,60": tan(90° - 60°) * 2 = 1.1547005 m
 // ahead of the camera (at 0,1.5,0) on +z, facing +z.
 public class CameraJobTests
 {

@@ -9,7 +9,7 @@ using UnityStandardAssets.Vehicles.Car;
 using Xunit;
 using static Harness;
 
-// Jobs 15 to 23. Models load with the harness's place "0,0,2,0,60": tan(30°) * 2 = 1.1547 m ahead
+// Models load with the harness's place "0,0,2,0,60": tan(30°) * 2 = 1.1547 m ahead
 // on +z, facing +z.
 public class DrivingJobTests
 {

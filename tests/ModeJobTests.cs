@@ -11,7 +11,7 @@ using Vuforia;
 using Xunit;
 using static Harness;
 
-// Jobs 24 to 34. The camera stands at (0,1.5,0) facing +z, the plane at height 0; group modes lay
+// The camera stands at (0,1.5,0) facing +z, the plane at height 0; group modes lay
 // their objects out from there. A frame is 0.02 s.
 public class ModeJobTests
 {

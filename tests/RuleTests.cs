@@ -82,7 +82,7 @@ public class RuleTests
 		}
 	}
 
-	// ---- caculatexz and setElevator ----
+	// ---- calculatexz and setElevator ----
 
 	[Fact]
 	public void FloorViewpointIsTheFloorsOffsetTurnedByTheModelsYaw()
@@ -354,7 +354,7 @@ public class RuleTests
 
 	/// <summary>
 	/// A multi-plane model with five floors: 0 without x, z or hint, then offsets that take each
-	/// branch of caculatexz; it starts on floor 1.
+	/// branch of calculatexz; it starts on floor 1.
 	/// </summary>
 	static void Deck(Harness h)
 	{

@@ -251,11 +251,11 @@ namespace UnityEngine
 				co.done = true;
 				return;
 			}
-			object y = co.routine.Current;
+			object yielded = co.routine.Current;
 			co.yieldFrame = Time.frameCount;
-			co.wait = y;
-			if (y is WaitForSeconds w) co.resumeAt = Time.timeAsDouble + w.seconds;
-			else if (y is IEnumerator nested) co.wait = StartCoroutine(co.owner, nested);
+			co.wait = yielded;
+			if (yielded is WaitForSeconds w) co.resumeAt = Time.timeAsDouble + w.seconds;
+			else if (yielded is IEnumerator nested) co.wait = StartCoroutine(co.owner, nested);
 		}
 
 		static bool Ready(Coroutine co)
